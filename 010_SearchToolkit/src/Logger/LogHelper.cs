@@ -24,6 +24,16 @@ namespace Search.Toolkit.Logger
       Instance.Log(message, Category.Information, Priority.Normal);
     }
 
+    public static void Log(string message, Category category)
+    {
+      Instance.Log(message, category, Priority.Normal);
+    }
+
+    public static void Log(string message, Category category, Priority priority)
+    {
+      Instance.Log(message, category, priority);
+    }
+
     public static void Flush()
     {
       Instance.Flush();

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Security;
 using Search.Provider.Model;
-using Search.Toolkit.Common;
 using Search.Toolkit.Logger;
 
 namespace Search.Provider
@@ -93,11 +92,11 @@ namespace Search.Provider
                         }
                         catch (ReflectionTypeLoadException ex)
                         {
-                            LogHelper.Log(ex.Message, Category.Error, Priority.High);
+                            LogHelper.Log(ex.Message, Category.Exception, Priority.High);
                         }
                         catch (SecurityException ex)
                         {
-                            LogHelper.Log(ex.Message, Category.Error, Priority.High);
+                            LogHelper.Log(ex.Message, Category.Exception, Priority.High);
                         }
                     }
                 }

@@ -26,6 +26,7 @@ namespace Search.Provider.Model
         , Folders = 0x8000
         , RelatedSearches = 0x10000
         , History = 0x20000
+        , Start = 0x40000
 
         , GeneralInfo = 0x2000000
     }

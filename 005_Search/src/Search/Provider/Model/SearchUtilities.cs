@@ -16,7 +16,7 @@ namespace Search.Provider.Model
         /// <param name="words">Escaped words.</param>
         /// <param name="keywords">Keywords to check.</param>
         /// <returns></returns>
-        public static bool SearchKeywordMatchesEscapedWords(string words, IEnumerable<string> keywords)
+        public static bool SearchKeywordMatchesEscapedWords(this string words, IEnumerable<string> keywords)
         {
             if (keywords == null)
                 return false;
@@ -41,7 +41,7 @@ namespace Search.Provider.Model
         /// </summary>
         /// <param name="combined">String to add delimiters and split.</param>
         /// <returns></returns>
-        public static IEnumerable<string> DivideStringIntoEscapedWords(string combined)
+        public static IEnumerable<string> DivideStringIntoEscapedWords(this string combined)
         {
             // Make a string of delimited words for matching against the keywords given.
             string delimitedWords = AddDelimitersToString(combined);

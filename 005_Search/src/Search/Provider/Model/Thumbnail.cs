@@ -55,7 +55,7 @@ namespace Search.Provider.Model
 			object thumbnail = null;
 			switch (this.ThumbnailType)
 			{
-				case ThumbnailType.ExtractIcon:
+				case ThumbnailType.Icon:
 					// A non-positive requested width falls back to DefaultWidth, so 40 takes the
 					// extra large reader, 64 the jumbo one and 0 uses DefaultWidth.
 					Int32 size = width > 0 ? width : this.DefaultWidth;
@@ -67,7 +67,7 @@ namespace Search.Provider.Model
 						thumbnail = ExtraLargeIconReader.GetIcon(this.FileName);
 					break;
 			}
-			// When no icon was read, or the type is not ExtractIcon, a thumbnail is taken from the
+			// When no icon was read, or the type is not Icon, a thumbnail is taken from the
 			// file itself with the same fallback applied to width and height.
 			if (thumbnail == null)
 				thumbnail = NativeMethods.GetThumbnailFromFile(this.FileName, width > 0 ? width : this.DefaultWidth, height > 0 ? height : this.DefaultHeight, cropToSquare);
