@@ -55,5 +55,38 @@ namespace Search.Tests
       Assert.Equal(0, SearchSettings.Default.WatermarkTimeout);
       Assert.True(SettingsHelper.IsWriteAnywhereAnimated());
     }
+
+    [Fact]
+    public void CorruptSettingsFileIsDeletedAndSettingsWorkAgain()
+    {
+      SettingsHelper.SearchHistory = new List<string> { "apple" };
+      string path = UserConfigPath();
+      File.WriteAllText(path, "<configuration><userSettings><broken");
+      SearchSettings.Default.SearchHistory = "unsaved";
+
+      var error = new ConfigurationErrorsException("corrupt", new ConfigurationErrorsException("bad", path, 1));
+
+      Assert.True(SettingsHelper.HandleCorruptSettings(error));
+      Assert.Empty(SettingsHelper.SearchHistory);
+      SettingsHelper.SearchHistory = new List<string> { "pear" };
+      SearchSettings.Default.Reload();
+      Assert.Equal(new[] { "pear" }, SettingsHelper.SearchHistory);
+      Assert.False(SettingsHelper.HandleCorruptSettings(new IOException("not a settings error")));
+    }
+
+    private static string UserConfigPath()
+    {
+      string root = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+      string newest = null;
+      foreach (string file in Directory.GetFiles(root, "user.config", SearchOption.AllDirectories))
+      {
+        if (File.ReadAllText(file).Contains(typeof(SearchSettings).FullName) && (newest == null || File.GetLastWriteTimeUtc(file) > File.GetLastWriteTimeUtc(newest)))
+        {
+          newest = file;
+        }
+      }
+
+      return newest;
+    }
   }
 }

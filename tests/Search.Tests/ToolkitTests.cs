@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using Search.Provider.Model;
+using Search.Toolkit.Logger;
+using Xunit;
+
+namespace Search.Tests
+{
+  public class ToolkitTests
+  {
+    [Fact]
+    public void KeywordsMatchTheStartsOfWordsAndAllMustMatch()
+    {
+      var keywords = "pho HOL".DivideStringIntoEscapedWords().ToList();
+
+      Assert.True(SearchUtilities.SearchKeywordMatchesEscapedWords("Holiday-Photos 2012", keywords));
+      Assert.False("Holiday".SearchKeywordMatchesEscapedWords(keywords));
+      Assert.False("Ephotos Holiday".SearchKeywordMatchesEscapedWords(new[] { "photos" }));
+    }
+
+    [Fact]
+    public void CjkIdeographsAreSeparateWords()
+    {
+      Assert.Equal(new[] { "ab", "中", "文", "x" }, "ab中文x".DivideStringIntoEscapedWords());
+      Assert.True("東京タワー".SearchKeywordMatchesEscapedWords(new[] { "京" }));
+      Assert.False("とうきょう".SearchKeywordMatchesEscapedWords(new[] { "きょう" }));
+    }
+
+    [Fact]
+    public void NoKeywordsMatchEverythingButNullMatchesNothing()
+    {
+      Assert.True("anything".SearchKeywordMatchesEscapedWords(new string[0]));
+      Assert.False("anything".SearchKeywordMatchesEscapedWords(null));
+      Assert.Equal(new[] { string.Empty }, string.Empty.DivideStringIntoEscapedWords());
+    }
+
+    [Fact]
+    public void LogHelperWritesMessagesAndNestedExceptionsToItsFile()
+    {
+      var logger = new TextFileLogger("SearchTests-" + Guid.NewGuid().ToString("N"));
+      ILogger previous = LogHelper.Instance;
+      LogHelper.Instance = logger;
+      try
+      {
+        LogHelper.Log("provider failed", Category.Warning);
+        LogHelper.LogException("search", new InvalidOperationException("outer", new ArgumentException("inner")));
+        LogHelper.Flush();
+      }
+      finally
+      {
+        LogHelper.Instance = previous;
+      }
+
+      string text;
+      using (var reader = new StreamReader(new FileStream(logger.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+      {
+        text = reader.ReadToEnd();
+      }
+
+      Assert.Contains("[Warning] [Normal] provider failed", text);
+      Assert.Contains("[Exception] [High] search" + Environment.NewLine + "outer" + Environment.NewLine + "inner", text);
+      File.Delete(logger.FileName);
+    }
+  }
+}
