@@ -32,7 +32,7 @@ namespace Search.Provider.History
 
         public SearchTypes SupportedSearchTypes
         {
-            get { return SearchTypes.History | SearchTypes.Standard; }
+            get { return SearchTypes.History | SearchTypes.Local; }
         }
 
         public IList<CultureInfo> SupportedLanguages
@@ -85,12 +85,12 @@ namespace Search.Provider.History
         public void StartSearchAsync(SearchTypes searchType, string keyword, int maxResults, object taskId)
         {
             // Abort with search results not supported if an unsupported search type is requested.
-            if ((SupportedSearchTypes & searchType & SearchTypes.FilterVertical) == 0
-                || (SupportedSearchTypes & searchType & SearchTypes.FilterTableType) == 0)
+            if ((SupportedSearchTypes & searchType & CommonSearchTypes.SearchLocationMask) == 0
+                || (SupportedSearchTypes & searchType & CommonSearchTypes.SearchInformationMask) == 0)
             {
                 OnSearchCompleted(new ProviderSearchEventArgs
                     {
-                        ErrorStatus = SearchResultsErrorStatus.SearchResultsNotSupported, TaskId = taskId
+                        ErrorStatus = SearchResultsErrorStatus.BadSearchTypes, TaskId = taskId
                     });
                 return;
             }
@@ -181,7 +181,7 @@ namespace Search.Provider.History
                 info.Results = null;
                 OnSearchCompleted(new ProviderSearchEventArgs
                     {
-                        ErrorStatus = SearchResultsErrorStatus.SearchCancelled,
+                        ErrorStatus = SearchResultsErrorStatus.Canceled,
                         TaskId = info.TaskId
                     });
             }
@@ -189,7 +189,7 @@ namespace Search.Provider.History
             {
                 OnSearchCompleted(new ProviderSearchEventArgs
                                       {
-                                          ErrorStatus = SearchResultsErrorStatus.Success,
+                                          ErrorStatus = SearchResultsErrorStatus.None,
                                           TaskId = info.TaskId
                                       });
             }
