@@ -34,7 +34,7 @@ namespace Search.Provider.Favorites
 
         public event EventHandler<ProviderSearchEventArgs> SearchCompleted;
 
-        public SearchTypes SupportedSearchTypes { get { return SearchTypes.Bookmarks | SearchTypes.Site; } }
+        public SearchTypes SupportedSearchTypes { get { return SearchTypes.Favorites | SearchTypes.Web; } }
         public IList<CultureInfo> SupportedLanguages { get { return null; } }
 
         /// <summary>
@@ -76,9 +76,9 @@ namespace Search.Provider.Favorites
         public void StartSearchAsync(SearchTypes searchType, string keyword, int maxResults, object taskId)
         {
             // This provider does not support the given SearchTypes we fail
-            if ((SupportedSearchTypes & (SearchTypes)0x7fffff00 & searchType) == 0 || (SupportedSearchTypes & SearchTypes.All & searchType) == 0)
+            if ((SupportedSearchTypes & (SearchTypes)0x7fffff00 & searchType) == 0 || (SupportedSearchTypes & CommonSearchTypes.SearchLocationMask & searchType) == 0)
             {
-                this.OnSearchCompleted(new ProviderSearchEventArgs { ErrorStatus = SearchResultsErrorStatus.UnsupportedQuery, TaskId = taskId });
+                this.OnSearchCompleted(new ProviderSearchEventArgs { ErrorStatus = SearchResultsErrorStatus.BadSearchTypes, TaskId = taskId });
                 return;
             }
 
@@ -184,7 +184,7 @@ namespace Search.Provider.Favorites
                             {
                                 searchInfo.Results.Add(new FavoritesSearchResult
                                 {
-                                    Type = SearchTypes.Site,
+                                    Type = SearchTypes.Web,
                                     Title = bookmark.Title,
                                     Description = bookmark.Title,
                                     Link = bookmark.Url,
@@ -211,11 +211,11 @@ namespace Search.Provider.Favorites
                 // Results are dropped on cancel so GetItemCount returns 0 and GetResult returns
                 // null for a cancelled task.
                 searchInfo.Results = null;
-                this.OnSearchCompleted(new ProviderSearchEventArgs { ErrorStatus = SearchResultsErrorStatus.Cancelled, TaskId = searchInfo.TaskId });
+                this.OnSearchCompleted(new ProviderSearchEventArgs { ErrorStatus = SearchResultsErrorStatus.Canceled, TaskId = searchInfo.TaskId });
             }
             else
             {
-                this.OnSearchCompleted(new ProviderSearchEventArgs { ErrorStatus = SearchResultsErrorStatus.Success, TaskId = searchInfo.TaskId });
+                this.OnSearchCompleted(new ProviderSearchEventArgs { ErrorStatus = SearchResultsErrorStatus.None, TaskId = searchInfo.TaskId });
             }
 
             LogHelper.Log(string.Format("Favorites search Task ID {0} {1}completed in {2}", searchInfo.TaskId, searchInfo.CancelSearch ? "Cancel " : "", System.DateTime.Now.Subtract(timeStart).TotalMilliseconds));
