@@ -70,12 +70,12 @@ namespace Search.Provider.Files
         {
             get
             {
-                return SearchTypes.Files
-                    | SearchTypes.PicturesFiles 
-                    | SearchTypes.MusicFiles 
-                    | SearchTypes.VideosFiles
-                    | SearchTypes.DocumentsFiles
-                    | SearchTypes.FoldersFiles;
+                return SearchTypes.Local
+                    | SearchTypes.Photo 
+                    | SearchTypes.Music 
+                    | SearchTypes.Video
+                    | SearchTypes.Documents
+                    | SearchTypes.Folders;
             }
         }
 
@@ -138,12 +138,12 @@ namespace Search.Provider.Files
             // The request must share both a provider bit and an object-type bit with what this
             // provider supports. Otherwise Unsupported is raised at once on the caller's thread,
             // and no entry is stored.
-            if (((int) SupportedSearchTypes & (int) SearchTypes.ProviderMask & (int) searchType) == 0
-                || ((int)SupportedSearchTypes & (int)SearchTypes.SearchObjectTypeMask & (int)searchType) == 0)
+            if (((int) SupportedSearchTypes & (int) CommonSearchTypes.SearchLocationMask & (int) searchType) == 0
+                || ((int)SupportedSearchTypes & (int)CommonSearchTypes.SearchInformationMask & (int)searchType) == 0)
             {
                 OnSearchCompleted(new ProviderSearchEventArgs
                 {
-                    ErrorStatus = SearchResultsErrorStatus.Unsupported,
+                    ErrorStatus = SearchResultsErrorStatus.BadSearchTypes,
                     TaskId = taskId
                 });
                 return;
@@ -386,25 +386,25 @@ namespace Search.Provider.Files
             // A cancel that arrives before the worker starts skips every category.
             if (!searchInfo.CancelSearch)
             {
-                if ((searchInfo.SearchType & SearchTypes.DocumentsFiles) != 0)
+                if ((searchInfo.SearchType & SearchTypes.Documents) != 0)
                 {
-                    SearchForFiles(searchInfo, SearchTypes.DocumentsFiles);
+                    SearchForFiles(searchInfo, SearchTypes.Documents);
                 }
-                if ((searchInfo.SearchType & SearchTypes.PicturesFiles) != 0)
+                if ((searchInfo.SearchType & SearchTypes.Photo) != 0)
                 {
-                    SearchForFiles(searchInfo, SearchTypes.PicturesFiles);
+                    SearchForFiles(searchInfo, SearchTypes.Photo);
                 }
-                if ((searchInfo.SearchType & SearchTypes.VideosFiles) != 0)
+                if ((searchInfo.SearchType & SearchTypes.Video) != 0)
                 {
-                    SearchForFiles(searchInfo, SearchTypes.VideosFiles);
+                    SearchForFiles(searchInfo, SearchTypes.Video);
                 }
-                if ((searchInfo.SearchType & SearchTypes.MusicFiles) != 0)
+                if ((searchInfo.SearchType & SearchTypes.Music) != 0)
                 {
-                    SearchForFiles(searchInfo, SearchTypes.MusicFiles);
+                    SearchForFiles(searchInfo, SearchTypes.Music);
                 }
-                if ((searchInfo.SearchType & SearchTypes.FoldersFiles) != 0)
+                if ((searchInfo.SearchType & SearchTypes.Folders) != 0)
                 {
-                    SearchForFiles(searchInfo, SearchTypes.FoldersFiles);
+                    SearchForFiles(searchInfo, SearchTypes.Folders);
                 }
             }
 
@@ -420,7 +420,7 @@ namespace Search.Provider.Files
                 searchInfo.Results = null;
                 OnSearchCompleted(new ProviderSearchEventArgs
                 {
-                    ErrorStatus = SearchResultsErrorStatus.SearchCanceled,
+                    ErrorStatus = SearchResultsErrorStatus.Canceled,
                     TaskId = searchInfo.TaskId
                 }
                     );
@@ -430,7 +430,7 @@ namespace Search.Provider.Files
                 LogHelper.Log("Number results for task ID " + searchInfo.TaskId + ": " + searchInfo.Results.Count);
                 OnSearchCompleted(new ProviderSearchEventArgs()
                 {
-                    ErrorStatus = SearchResultsErrorStatus.NoError,
+                    ErrorStatus = SearchResultsErrorStatus.None,
                     TaskId = searchInfo.TaskId
                 }
                     );
@@ -488,22 +488,22 @@ namespace Search.Provider.Files
             string restrictions = "AND scope='file:'";
             switch (searchType)
             {
-                case SearchTypes.DocumentsFiles:
+                case SearchTypes.Documents:
                     restrictions += " AND System.Kind = 'Document'";
                     break;
-                case SearchTypes.PicturesFiles:
+                case SearchTypes.Photo:
                     restrictions += " AND System.Kind = 'Picture'";
                     selectColumns += ",System.Photo.Orientation";
                     break;
-                case SearchTypes.VideosFiles:
+                case SearchTypes.Video:
                     restrictions += " AND (System.Kind = 'Video' OR System.Kind = 'Movie')";
                     selectColumns += ",System.Video.FrameWidth,System.Video.FrameHeight";
                     break;
-                case SearchTypes.MusicFiles:
+                case SearchTypes.Music:
                     restrictions += " AND System.Kind = 'Music'";
                     selectColumns += ",System.Music.AlbumTitle,System.Music.DisplayArtist,System.Music.TrackNumber";
                     break;
-                case SearchTypes.FoldersFiles:
+                case SearchTypes.Folders:
                     restrictions += " AND System.Kind = 'Folder'";
                     break;
             }
@@ -563,8 +563,8 @@ namespace Search.Provider.Files
                 List<string> dividedKeywords = searchInfo.Keyword.DivideStringIntoEscapedWords().ToList();
                 switch (searchType)
                 {
-                    case SearchTypes.DocumentsFiles:
-                    case SearchTypes.FoldersFiles:
+                    case SearchTypes.Documents:
+                    case SearchTypes.Folders:
                         foreach (FileInfo fileInfo in fileList)
                         {
                             // Documents and folders match on file name only, and shortcuts are
@@ -603,8 +603,8 @@ namespace Search.Provider.Files
                         break;
 
                     // Pictures and videos match on file name only.
-                    case SearchTypes.PicturesFiles:
-                    case SearchTypes.VideosFiles:
+                    case SearchTypes.Photo:
+                    case SearchTypes.Video:
                         foreach (
                             FileInfo fileInfo in
                                 fileList.Where(
@@ -628,7 +628,7 @@ namespace Search.Provider.Files
                         break;
 
                     // Music matches on display name, album or artist.
-                    case SearchTypes.MusicFiles:
+                    case SearchTypes.Music:
                         foreach (
                             FileInfo fileInfo in
                                 fileList.Where(
@@ -686,8 +686,8 @@ namespace Search.Provider.Files
                             // not read stays null or -1.
                             switch (searchType)
                             {
-                                case SearchTypes.DocumentsFiles:
-                                case SearchTypes.FoldersFiles:
+                                case SearchTypes.Documents:
+                                case SearchTypes.Folders:
                                     fileList.Add(new FileInfo
                                     {
                                         Title = FixFileTitle(dbReader.GetString(1), searchType),
@@ -696,8 +696,8 @@ namespace Search.Provider.Files
                                     });
                                     break;
 
-                                case SearchTypes.PicturesFiles:
-                                case SearchTypes.VideosFiles:
+                                case SearchTypes.Photo:
+                                case SearchTypes.Video:
                                     {
                                         // For videos, columns 2 and 3 are FrameWidth and
                                         // FrameHeight. For pictures, column 2 is Orientation, so
@@ -706,7 +706,7 @@ namespace Search.Provider.Files
                                         int width = -1, height = -1;
                                         try
                                         {
-                                            if (searchType != SearchTypes.PicturesFiles)
+                                            if (searchType != SearchTypes.Photo)
                                             {
                                                 if (!dbReader.IsDBNull(2))
                                                 {
@@ -732,7 +732,7 @@ namespace Search.Provider.Files
                                         });
                                         break;
                                     }
-                                case SearchTypes.MusicFiles:
+                                case SearchTypes.Music:
                                     {
                                         int trackNumber = -1;
                                         try
@@ -780,7 +780,7 @@ namespace Search.Provider.Files
                 }
                 catch (InvalidOperationException e)
                 {
-                    LogHelper.Log("Find files exception: " + e.Message + "; Stack Trace: " + e.StackTrace, Category.Warn);
+                    LogHelper.Log("Find files exception: " + e.Message + "; Stack Trace: " + e.StackTrace, Category.Warning);
                 }
                 //On Win8, this tends to happen in the splashscreen and it messes with the splashscreen rendering. 
                 //Just squelch it for now.
@@ -802,7 +802,7 @@ namespace Search.Provider.Files
         /// </summary>
         private static string FixFileTitle(string title, SearchTypes type)
         {
-            return (type == SearchTypes.DocumentsFiles || type == SearchTypes.FoldersFiles)
+            return (type == SearchTypes.Documents || type == SearchTypes.Folders)
                 ? title
                 : Path.GetFileNameWithoutExtension(title);
         }
