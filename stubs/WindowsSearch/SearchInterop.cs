@@ -1,8 +1,6 @@
 // Stand-in for the Windows Search API (Microsoft.Search.Interop); the Windows Search service is a
 // Windows host and is not rebuilt. Its catalog has no scope rules, as there is no index here, and
 // its query helper composes the index SQL from the columns, restrictions and sorting set on it.
-using System.Collections.Generic;
-
 namespace Microsoft.Search.Interop
 {
     public class CSearchManager
@@ -54,24 +52,17 @@ namespace Microsoft.Search.Interop
     {
         public CEnumSearchScopeRules EnumerateScopeRules()
         {
-            return new CEnumSearchScopeRules(new List<CSearchScopeRule>());
+            return new CEnumSearchScopeRules();
         }
     }
 
     public class CEnumSearchScopeRules
     {
-        private readonly IList<CSearchScopeRule> _rules;
-        private int _next;
-
-        public CEnumSearchScopeRules(IList<CSearchScopeRule> rules)
-        {
-            _rules = rules;
-        }
-
+        // There is no index here, so there is no scope rule to hand out.
         public void Next(uint celt, out CSearchScopeRule rgelt, ref uint pceltFetched)
         {
-            rgelt = _next < _rules.Count ? _rules[_next++] : null;
-            pceltFetched = rgelt == null ? 0u : 1u;
+            rgelt = null;
+            pceltFetched = 0;
         }
     }
 

@@ -28,7 +28,7 @@ namespace Search.Tests
       return () => { Assert.True(done.Wait(10000)); return args; };
     }
 
-    internal static ProviderSearchEventArgs Search(ISearchProvider provider, SearchTypes type, string keyword, int maxResults = 10)
+    internal static ProviderSearchEventArgs RunSearch(ISearchProvider provider, SearchTypes type, string keyword, int maxResults = 10)
     {
       var completed = OnCompleted(provider);
       provider.StartSearchAsync(type, keyword, maxResults, keyword);
@@ -56,7 +56,7 @@ namespace Search.Tests
     {
       var provider = Searched("Apple pie", "banana", "apple pie", "apricot");
 
-      var args = Search(provider, History, "ap");
+      var args = RunSearch(provider, History, "ap");
 
       Assert.Equal(SearchResultsErrorStatus.None, args.ErrorStatus);
       Assert.Equal(new[] { "apricot", "apple pie" }, Titles(provider, "ap"));
@@ -70,7 +70,7 @@ namespace Search.Tests
 
       SearchSettings.Default.Reload();
       var provider = new HistorySearchProvider();
-      Search(provider, History, "p");
+      RunSearch(provider, History, "p");
 
       Assert.Equal(new[] { "plum", "pear" }, Titles(provider, "p"));
     }
@@ -81,7 +81,7 @@ namespace Search.Tests
       var provider = Searched("pear");
 
       provider.Clear();
-      Search(provider, History, "pear");
+      RunSearch(provider, History, "pear");
 
       Assert.Empty(Titles(provider, "pear"));
       Assert.Empty(SettingsHelper.SearchHistory);
