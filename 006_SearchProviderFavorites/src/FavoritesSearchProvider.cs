@@ -70,7 +70,7 @@ namespace Search.Provider.Favorites
 
         /// <summary>
         /// The search type must share a bit with the supported types inside both masks; otherwise
-        /// completion is raised at once, on the caller's thread, with UnsupportedQuery and nothing
+        /// completion is raised at once, on the caller's thread, with BadSearchTypes and nothing
         /// is tracked.
         /// </summary>
         public void StartSearchAsync(SearchTypes searchType, string keyword, int maxResults, object taskId)

@@ -136,7 +136,7 @@ namespace Search.Provider.Files
         public void StartSearchAsync(SearchTypes searchType, string keyword, int maxResults, object taskId)
         {
             // The request must share both a provider bit and an object-type bit with what this
-            // provider supports. Otherwise Unsupported is raised at once on the caller's thread,
+            // provider supports. Otherwise BadSearchTypes is raised at once on the caller's thread,
             // and no entry is stored.
             if (((int) SupportedSearchTypes & (int) CommonSearchTypes.SearchLocationMask & (int) searchType) == 0
                 || ((int)SupportedSearchTypes & (int)CommonSearchTypes.SearchInformationMask & (int)searchType) == 0)
