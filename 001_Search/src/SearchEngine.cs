@@ -18,6 +18,7 @@ namespace Search
     using Toolkit.Logger;
 
     using SearchProviderManager = Search.Provider.SearchProviderManager;
+    using InkRecognizer = Search.Input.Ink.InkRecognizer;
 
     using Windows.UI.Input.Inking;
 
@@ -233,7 +234,7 @@ namespace Search
 
             if (_currentSearches.ContainsKey(taskId))
             {
-                SendSearchFailureEvent(SearchResultsErrorStatus.TaskIdAlreadyUsed, taskId);
+                SendSearchFailureEvent(SearchResultsErrorStatus.BadTaskId, taskId);
                 return null;
             }
 
@@ -255,7 +256,7 @@ namespace Search
             // event-driven callers see it too.
             if (providers.Count == 0)
             {
-                SendSearchFailureEvent(SearchResultsErrorStatus.ProviderNotFound, taskId);
+                SendSearchFailureEvent(SearchResultsErrorStatus.BadSearchTypes, taskId);
                 return null;
             }
             var results = new SearchResults(
