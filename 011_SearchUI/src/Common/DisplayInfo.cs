@@ -6,7 +6,6 @@ using Windows.Storage.Streams;
 using Windows.UI.Input.Inking;
 using Search.Toolkit.Logger;
 using System.Runtime.Serialization.Json;
-using Windows.Data.Json;
 
 namespace Search.UI.Common
 {

@@ -10,7 +10,6 @@ using Search.Toolkit.Logger;
 using System.Collections;
 using System.Linq;
 using System.Runtime.Serialization.Json;
-using Windows.Data.Json;
 
 namespace Search.UI.Common
 {

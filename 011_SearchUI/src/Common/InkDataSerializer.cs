@@ -17,7 +17,6 @@ using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Text.RegularExpressions;
-using Windows.Data.Json;
 
 namespace Search.UI.Common
 {

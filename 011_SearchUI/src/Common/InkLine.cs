@@ -11,7 +11,6 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text.RegularExpressions;
-using Windows.Data.Json;
 
 namespace Search.UI.Common
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Search.Toolkit.Logger;
-using Search.Toolkit.Stopwatch;
 
 namespace Search.UI.Controls
 {

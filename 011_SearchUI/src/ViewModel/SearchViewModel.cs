@@ -12,7 +12,6 @@ namespace Search.UI.ViewModel
     using System.Windows.Input;
 
     using Search.Provider;
-    using Search.Provider.Interfaces;
     using Search.Toolkit.BaseClasses;
     using Search.Toolkit.Logger;
     using Search.Toolkit.Metrics;
