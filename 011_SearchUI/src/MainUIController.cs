@@ -660,7 +660,7 @@ namespace Search.UI
             // change flow state
             ApplicationLaunchReport launchReport = new ApplicationLaunchReport()
                                                        {
-                                                           StartType = LaunchInvokeMethod.DirectInvokation, 
+                                                           StartType = LaunchInvokeMethod.Shortcut, 
                                                            Orientation = OrientationChangeReport.CurrentOrientation 
                                                        };
             // The launch report is committed on every call. The clear that follows runs only on
@@ -695,7 +695,7 @@ namespace Search.UI
             {
                 // The QueryBox flag is added with OR and this method never removes it, so it stays
                 // set for later calls.
-                this.InputTypes |= SearchInputTypes.QueryBox;
+                this.InputTypes |= SearchInputTypes.Keyboard;
             }
         }
 
@@ -1402,7 +1402,7 @@ namespace Search.UI
                 // not enabled, and the Windows key is not down.
                 ApplicationDismissalReport report = new ApplicationDismissalReport
                                                         {
-                                                            DismissalCause = DismissalCause.Ordinary
+                                                            DismissalCause = DismissalCause.FocusAway
                                                         };
                 report.Commit();
             }

@@ -17,6 +17,10 @@ namespace Search.Configuration.Model
         MultipleColumnText,
         File,
         History,
-        Mock
+        Mock,
+        Games,
+        LargeIcon,
+        Icons,
+        Widgets
     }
 }

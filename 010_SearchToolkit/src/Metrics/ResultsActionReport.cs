@@ -6,7 +6,8 @@ namespace Search.Toolkit.Metrics
   {
     Pen = 0,
     Touch,
-    Mouse
+    Mouse,
+    Keyboard
   }
 
   public enum ApplicationType

@@ -8,6 +8,7 @@ namespace Search.UI.Common
         /// </summary>
         InitialPosition,
         InSearchKeywordTextBox,
-        InvisiblyFocused
+        InvisiblyFocused,
+        OutsideCaret
     }
 }

@@ -158,7 +158,7 @@ namespace Search.UI.Common
                 _scrollViewer.PanningDeceleration = ScrollingDeceleration;
                 _scrollViewer.PanningRatio = MultiFingerWritingDeceleration;
             }
-            else if (SettingsHelper.ScrollMode == (int) ScrollMode.Writing)
+            else if (SettingsHelper.ScrollMode == (int) ScrollingMode.MultipleFingers)
             {
                 // In writing mode a single finger barely pans, leaving it free for writing.
                 _scrollViewer.PanningRatio = SingleFingerPanningRatioBeforeMove;
@@ -182,7 +182,7 @@ namespace Search.UI.Common
             if (Math.Abs(current.X - _startingPoint.X) > 0 || Math.Abs(current.Y - _startingPoint.Y) > 0)
             {
                 _startingPoint.X = -1;
-                if (SettingsHelper.ScrollMode == (int) ScrollMode.Scrolling)
+                if (SettingsHelper.ScrollMode == (int) ScrollingMode.AnyFinger)
                 {
                     // In scrolling mode full panning is turned on only once the finger has moved.
                     _scrollViewer.PanningRatio = MultiFingerWritingDeceleration;
@@ -231,7 +231,7 @@ namespace Search.UI.Common
         /// </summary>
         private void RestoreFriction()
         {
-            if (SettingsHelper.ScrollMode == (int) ScrollMode.Writing)
+            if (SettingsHelper.ScrollMode == (int) ScrollingMode.MultipleFingers)
             {
                 _scrollViewer.PanningDeceleration = MultiFingerWritingDeceleration;
             }

@@ -45,12 +45,12 @@ namespace Search.UI.Controls
         public static readonly DependencyProperty CategorySizeProperty =
             DependencyProperty.Register("CategorySize", typeof(DisplaySize),
                                         typeof(CategoryUserControl),
-                                        new PropertyMetadata(DisplaySize.Full));
+                                        new PropertyMetadata(DisplaySize.Large));
 
         public static readonly DependencyProperty CategoryStyleProperty =
             DependencyProperty.Register("CategoryStyle", typeof (DisplayStyle),
                                         typeof (CategoryUserControl),
-                                        new PropertyMetadata(DisplayStyle.List, OnCategoryStyleChanged));
+                                        new PropertyMetadata(DisplayStyle.Text, OnCategoryStyleChanged));
         public static readonly DependencyProperty SearchTypeProperty =
             DependencyProperty.Register("SearchType", typeof (SearchTypes),
                                         typeof (CategoryUserControl),
@@ -325,9 +325,9 @@ namespace Search.UI.Controls
 
             set
             {
-                // Metadata searches run again even when the text is unchanged; other types search
+                // History searches run again even when the text is unchanged; other types search
                 // only when the text actually changes.
-                if (_recognizedText != value || ((SearchTypes.Metadata & SearchType) != 0))
+                if (_recognizedText != value || ((SearchTypes.History & SearchType) != 0))
                 {
                     _recognizedText = value;
                     RecognizedTextChanged();
@@ -726,7 +726,7 @@ namespace Search.UI.Controls
             if(control.CategoryStyle == DisplayStyle.Games ||
                 control.CategoryStyle == DisplayStyle.LargeIcon ||
                 control.CategoryStyle == DisplayStyle.Icons ||
-                control.CategoryStyle == DisplayStyle.Apps || 
+                control.CategoryStyle == DisplayStyle.App || 
                 control.CategoryStyle == DisplayStyle.Widgets)
             {
                 control._usesWrapPanel = true;
@@ -747,9 +747,9 @@ namespace Search.UI.Controls
             }
             if(ShowingUI)
             {
-                // Empty text clears the control unless the search type includes Metadata, which is
+                // Empty text clears the control unless the search type includes History, which is
                 // allowed to search with no keyword.
-                if(!string.IsNullOrEmpty(_recognizedText) || ((SearchTypes.Metadata & this.SearchType) != 0))
+                if(!string.IsNullOrEmpty(_recognizedText) || ((SearchTypes.History & this.SearchType) != 0))
                 {
                     Search(SearchType, _recognizedText, MaxItems);
                     return;
@@ -776,9 +776,9 @@ namespace Search.UI.Controls
             {
                 LogHelper.Log("Launch Search Result " + searchResult.Title);
 
-                // A Metadata result starts a new search with its title as the keyword instead of
+                // A History result starts a new search with its title as the keyword instead of
                 // being executed.
-                if((searchResult.Type & SearchTypes.Metadata) != 0)
+                if((searchResult.Type & SearchTypes.History) != 0)
                 {
                     var handler = LaunchNewSearch;
                     if (handler != null)

@@ -32,17 +32,17 @@ namespace Search.UI.Controls
         {
             switch (DisplayStyle)
             {
-                case DisplayStyle.SuggestionsList:
+                case DisplayStyle.History:
                     return MockDataTemplate;
-                case DisplayStyle.AppTile:
+                case DisplayStyle.App:
                     return AppDataTemplate;
-                case DisplayStyle.VideoTile:
+                case DisplayStyle.Video:
                     return VideoDataTemplate;
-                case DisplayStyle.Picture:
+                case DisplayStyle.Thumbnail:
                     return PhotoDataTemplate;
-                case DisplayStyle.MusicTile:
+                case DisplayStyle.Music:
                     return MusicDataTemplate;
-                case DisplayStyle.FileAndFolder:
+                case DisplayStyle.File:
                     return FileAndFolderDataTemplate;
                 case DisplayStyle.MultipleColumnText:
                     return MultipleColumnTextTemplate;

@@ -220,7 +220,7 @@ namespace Search.UI.ViewModel
 
             var d = new ApplicationDismissalReport()
             {
-                DismissalCause = DismissalCause.ExitedMetroApplication
+                DismissalCause = DismissalCause.ExitButton
             };
             d.Commit();
         }
@@ -230,7 +230,7 @@ namespace Search.UI.ViewModel
             LogHelper.Log("Clicked on settings button");
             // Assumes a non-null controller, which the constructor enforces.
             _controller.ShowSettings();
-            LogButtonMetric(ApplicationButtonType.Settings);
+            LogButtonMetric(ApplicationButtonType.Setup);
         }
 
         private static void LogButtonMetric(ApplicationButtonType button)

@@ -496,7 +496,7 @@ namespace Search.UI.ViewModel
             // The window is minimized without activation, so the browser stays in front.
             NativeMethods.MinimizeNoActivate(Process.GetCurrentProcess().MainWindowHandle);
 
-            LogButtonMetric(ApplicationButtonType.Web);
+            LogButtonMetric(ApplicationButtonType.WebSearch);
         }
 
         private void UpdateButtonStates()
