@@ -594,7 +594,7 @@ namespace Search.UI.Controls
         private bool CalculateItemSize()
         {
             bool sizeChanged = false;
-            var generator = SearchResultsListBox.ItemContainerGenerator;
+            IItemContainerGenerator generator = SearchResultsListBox.ItemContainerGenerator;
             var position = generator.GeneratorPositionFromIndex(0);
             bool newlyRealized;
             using (generator.StartAt(position, GeneratorDirection.Forward, true))
