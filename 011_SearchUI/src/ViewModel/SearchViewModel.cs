@@ -12,7 +12,6 @@ namespace Search.UI.ViewModel
     using System.Windows.Input;
 
     using Search.Provider;
-    using Search.Provider.Interfaces;
     using Search.Toolkit.BaseClasses;
     using Search.Toolkit.Logger;
     using Search.Toolkit.Metrics;
@@ -497,7 +496,7 @@ namespace Search.UI.ViewModel
             // The window is minimized without activation, so the browser stays in front.
             NativeMethods.MinimizeNoActivate(Process.GetCurrentProcess().MainWindowHandle);
 
-            LogButtonMetric(ApplicationButtonType.Web);
+            LogButtonMetric(ApplicationButtonType.WebSearch);
         }
 
         private void UpdateButtonStates()
