@@ -102,12 +102,12 @@ namespace Search.Controller
         {
             // Already hidden or minimized windows are left alone, so a minimized window is never
             // forced to hidden.
-            if ((_mainController.CurrentUIState != MainUIState.HIDDEN) && (_mainController.CurrentUIState != MainUIState.MINIMIZED))
+            if ((_mainController.CurrentUIState != MainUIState.ListeningOnly) && (_mainController.CurrentUIState != MainUIState.Minimized))
             {
                 LogHelper.Log("Hiding the UI");
                 // Blocks the caller until the transition task finishes, so callers see the new
                 // state on return.
-                _mainController.GoToState(MainUIState.HIDDEN).Wait();
+                _mainController.GoToState(MainUIState.ListeningOnly).Wait();
             }
         }
 
@@ -122,7 +122,7 @@ namespace Search.Controller
         {
             LogHelper.Log("Listener UI transition: Close UI");
 
-            _mainController.GoToState(MainUIState.CLOSED).Wait();
+            _mainController.GoToState(MainUIState.None).Wait();
         }
 
 

@@ -18,5 +18,6 @@ namespace Search.UI
         VisibleWithResultsAwaitingWriting = 7,
         VisibleWithResultsUserActivelyWriting = 8,
         VisibleWithResultsExploreMode = 9,
+        Minimized = 10,
     }
 }
