@@ -1,0 +1,33 @@
+using System;
+using System.Windows;
+using Search.Toolkit.Metrics;
+
+namespace Search.Controller
+{
+    /// <summary>
+    /// The program's start. Options: --input FILE replays a saved ink file (a name in
+    /// Documents\SearchInputData, or a full path); --capture saves each recognized ink line there.
+    /// </summary>
+    public static class Program
+    {
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            var application = new Application();
+            MetricsHelper.Initialize();
+            var controller = new ListenerUIController();
+            int input = Array.IndexOf(args, "--input");
+            if (input >= 0 && input + 1 < args.Length)
+            {
+                controller.InputFileName = args[input + 1];
+            }
+            controller.CaptureInputToFile = Array.IndexOf(args, "--capture") >= 0;
+
+            // Brought forward once the dispatcher runs, so the awaits of the ink replay and of the
+            // searches come back to the UI thread.
+            application.Startup += (sender, e) => controller.BringUIForward();
+            application.Run();
+            MetricsHelper.Dispose();
+        }
+    }
+}
