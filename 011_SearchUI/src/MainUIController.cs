@@ -693,7 +693,7 @@ namespace Search.UI
 
             if (focusType == FocusType.InSearchKeywordTextBox)
             {
-                // The QueryBox flag is added with OR and this method never removes it, so it stays
+                // The Keyboard flag is added with OR and this method never removes it, so it stays
                 // set for later calls.
                 this.InputTypes |= SearchInputTypes.Keyboard;
             }
