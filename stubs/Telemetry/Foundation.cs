@@ -27,7 +27,7 @@ namespace Sony.VAIO.VAIOImprovement
     private static readonly object Sync = new object();
     private static string _header;
 
-    public static string LogFile { get; private set; }
+    private static string LogFile { get; set; }
 
     public static void Initialize(string appId, string appVersion, string schemaVersion, enumSessionType sessionType)
     {

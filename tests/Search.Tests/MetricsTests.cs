@@ -1,6 +1,5 @@
 using System.IO;
 using Search.Toolkit.Metrics;
-using Sony.VAIO.VAIOImprovement;
 using Xunit;
 
 namespace Search.Tests
@@ -11,12 +10,13 @@ namespace Search.Tests
     public void CommittedReportsReachTheTelemetryWithTheirValuesByName()
     {
       MetricsHelper.Initialize();
-      File.Delete(Foundation.LogFile);
+      string logFile = Path.Combine(Path.GetTempPath(), MetricsHelper.AppId + ".metrics.log");
+      File.Delete(logFile);
 
       new ButtonPressedReport { ButtonType = ApplicationButtonType.Clear }.Commit();
       new ApplicationDismissalReport { DismissalCause = DismissalCause.ExitButton }.Commit();
 
-      string[] lines = File.ReadAllLines(Foundation.LogFile);
+      string[] lines = File.ReadAllLines(logFile);
       Assert.Equal(2, lines.Length);
       Assert.EndsWith(" ButtonPressed ButtonType=Clear", lines[0]);
       Assert.EndsWith(" ApplicationDismissal DismissalCause=ExitButton", lines[1]);
