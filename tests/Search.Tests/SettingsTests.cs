@@ -12,7 +12,6 @@ namespace Search.Tests
   {
     public SettingsTests()
     {
-      SettingsHelper.ResetSettingsToDefault();
       SettingsHelper.CultureInfo = null;
     }
 
@@ -30,6 +29,7 @@ namespace Search.Tests
     [Fact]
     public void WatermarkTimeoutIsChosenByCultureUntilOneIsSet()
     {
+      SettingsHelper.WatermarkTimeout(0);
       SettingsHelper.CultureInfo = new CultureInfo("ja-JP");
       Assert.Equal(1200, SettingsHelper.WatermarkTimeout());
 
