@@ -15,17 +15,19 @@ namespace Search.Controller
         {
             var application = new Application();
             MetricsHelper.Initialize();
-            var controller = new ListenerUIController();
-            int input = Array.IndexOf(args, "--input");
-            if (input >= 0 && input + 1 < args.Length)
+            // Created once the dispatcher runs, so the search engine keeps the UI thread's context
+            // and the ink replay and the search results come back to the UI thread.
+            application.Startup += (sender, e) =>
             {
-                controller.InputFileName = args[input + 1];
-            }
-            controller.CaptureInputToFile = Array.IndexOf(args, "--capture") >= 0;
-
-            // Brought forward once the dispatcher runs, so the awaits of the ink replay and of the
-            // searches come back to the UI thread.
-            application.Startup += (sender, e) => controller.BringUIForward();
+                var controller = new ListenerUIController();
+                int input = Array.IndexOf(args, "--input");
+                if (input >= 0 && input + 1 < args.Length)
+                {
+                    controller.InputFileName = args[input + 1];
+                }
+                controller.CaptureInputToFile = Array.IndexOf(args, "--capture") >= 0;
+                controller.BringUIForward();
+            };
             application.Run();
             MetricsHelper.Dispose();
         }

@@ -1311,10 +1311,10 @@ namespace Search.UI
             InkData initialStrokeData = await InkDataSerializer.LoadInkData(this.InputFileName, false);
 
             // If nothing went wrong, transform the strokes into the right keyword(s)
-            if (initialStrokeData != null)
+            if (initialStrokeData != null && initialStrokeData.InkStrokes != null)
             {
-                // A null result from the serializer skips display, translation and clearing
-                // altogether.
+                // A result with no strokes (a missing file) skips display, translation and
+                // clearing altogether.
                 if (this._mainViewModel != null)
                 {
                     // The loaded strokes are shown first, then translated, then cleared from both

@@ -252,10 +252,12 @@ namespace Windows.UI.Input.Inking
     }
 
     /// <summary>
-    /// Adds the strokes that SaveAsync wrote.
+    /// Adds the strokes that SaveAsync wrote. Like the Windows Runtime's, it finishes later: the
+    /// caller goes on before the strokes are read.
     /// </summary>
-    public Task LoadAsync(IInputStream inputStream)
+    public async Task LoadAsync(IInputStream inputStream)
     {
+      await Task.Yield();
       using (var reader = new StreamReader(((InputStream)inputStream).Data, Encoding.UTF8))
       {
         string line;
@@ -266,8 +268,6 @@ namespace Windows.UI.Input.Inking
           _strokes.Add(new InkStroke(points));
         }
       }
-
-      return Task.FromResult(0);
     }
   }
 }

@@ -90,15 +90,9 @@ namespace Microsoft.Search.Interop
         public string QueryWhereRestrictions { get; set; }
         public string QuerySorting { get; set; }
 
-        // The user query's words become CONTAINS terms (quotes doubled); a blank query adds none.
         public string GenerateSQLFromUserQuery(string userQuery)
         {
-            string where = "1=1";
-            foreach (string word in (userQuery ?? string.Empty).Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries))
-            {
-                where += " AND CONTAINS('\"" + word.Replace("'", "''").Replace("\"", "\"\"") + "*\"')";
-            }
-            return "SELECT " + QuerySelectColumns + " FROM " + _catalog + " WHERE " + where
+            return "SELECT " + QuerySelectColumns + " FROM " + _catalog + " WHERE SCOPE='file:'"
                 + (string.IsNullOrEmpty(QueryWhereRestrictions) ? "" : " " + QueryWhereRestrictions)
                 + (string.IsNullOrEmpty(QuerySorting) ? "" : " ORDER BY " + QuerySorting);
         }

@@ -68,7 +68,6 @@ namespace Search.Tests
       Searched("pear", "plum");
       Assert.Equal(new[] { "plum", "pear" }, SettingsHelper.SearchHistory);
 
-      SearchSettings.Default.Reload();
       var provider = new HistorySearchProvider();
       RunSearch(provider, History, "p");
 

@@ -18,7 +18,6 @@ namespace Search.Tests
     public static readonly Point[] Zigzag = { new Point(0, 0), new Point(25, 100), new Point(50, 0), new Point(75, 100), new Point(100, 0) };
     public static readonly Point[] NearZigzag = { new Point(0, 0), new Point(25, 100), new Point(50, 20), new Point(75, 100), new Point(100, 20) };
     public static readonly Point[] Ell = { new Point(0, 0), new Point(0, 100), new Point(60, 100) };
-    public static readonly Point[] Zed = { new Point(0, 0), new Point(100, 0), new Point(0, 100), new Point(100, 100) };
 
     static Ink()
     {

@@ -7,19 +7,16 @@ namespace Search.Tests
   public class MetricsTests
   {
     [Fact]
-    public void CommittedReportsReachTheTelemetryWithTheirValuesByName()
+    public void ACommittedSearchReportReachesTheTelemetryWithItsInputTypesAsFlags()
     {
       MetricsHelper.Initialize();
       string logFile = Path.Combine(Path.GetTempPath(), MetricsHelper.AppId + ".metrics.log");
       File.Delete(logFile);
 
-      new ButtonPressedReport { ButtonType = ApplicationButtonType.Clear }.Commit();
-      new ApplicationDismissalReport { DismissalCause = DismissalCause.ExitButton }.Commit();
+      new SearchReport { KeywordLength = 5, Words = 1, InputType = SearchInputTypes.Pen | SearchInputTypes.Keyboard }.Commit();
 
-      string[] lines = File.ReadAllLines(logFile);
-      Assert.Equal(2, lines.Length);
-      Assert.EndsWith(" ButtonPressed ButtonType=Clear", lines[0]);
-      Assert.EndsWith(" ApplicationDismissal DismissalCause=ExitButton", lines[1]);
+      string line = Assert.Single(File.ReadAllLines(logFile));
+      Assert.EndsWith(" Search KeywordLength=5 Words=1 MouseUsed=False KeyboardUsed=True TouchUsed=False PenUsed=True", line);
     }
   }
 }

@@ -38,29 +38,29 @@ namespace Search.Tests
     [Fact]
     public void LogHelperWritesMessagesAndNestedExceptionsToItsFile()
     {
-      var logger = new TextFileLogger("SearchTests-" + Guid.NewGuid().ToString("N"));
+      string name = "SearchTests-" + Guid.NewGuid().ToString("N");
+      var logger = new TextFileLogger(name);
       ILogger previous = LogHelper.Instance;
       LogHelper.Instance = logger;
       try
       {
         LogHelper.Log("provider failed", Category.Warning);
         LogHelper.LogException("search", new InvalidOperationException("outer", new ArgumentException("inner")));
-        LogHelper.Flush();
       }
       finally
       {
         LogHelper.Instance = previous;
       }
 
-      string text;
-      using (var reader = new StreamReader(new FileStream(logger.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+      string text, fileName = Path.Combine(Path.GetTempPath(), name + ".log");
+      using (var reader = new StreamReader(new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
       {
         text = reader.ReadToEnd();
       }
 
       Assert.Contains("[Warning] [Normal] provider failed", text);
       Assert.Contains("[Exception] [High] search" + Environment.NewLine + "outer" + Environment.NewLine + "inner", text);
-      File.Delete(logger.FileName);
+      File.Delete(fileName);
     }
   }
 }

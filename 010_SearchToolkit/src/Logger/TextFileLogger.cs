@@ -18,7 +18,7 @@ namespace Search.Toolkit.Logger
       SetLogName(logName);
     }
 
-    public string FileName { get; private set; }
+    private string FileName { get; set; }
 
     public void Log(string message, Category category, Priority priority)
     {
@@ -26,7 +26,7 @@ namespace Search.Toolkit.Logger
       {
         if (_writer == null)
         {
-          _writer = new StreamWriter(new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
+          _writer = new StreamWriter(new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true };
         }
 
         _writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] [{2}] {3}", DateTime.Now, category, priority, message));
