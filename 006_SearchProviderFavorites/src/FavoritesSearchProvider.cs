@@ -52,16 +52,18 @@ namespace Search.Provider.Favorites
         public int GetItemCount(object taskId)
         {
             FavoritesSearchInternalInfo info = GetSearchInfoForTask(taskId);
-            return (info != null && info.Results != null) ? info.Results.Count : 0;
+            List<SearchResult> results = (info != null) ? info.Results : null;
+            return (results != null) ? results.Count : 0;
         }
 
         public SearchResult GetResult(object taskId, int itemIndex)
         {
             FavoritesSearchInternalInfo info = GetSearchInfoForTask(taskId);
+            List<SearchResult> results = (info != null) ? info.Results : null;
             // Returns null for an unknown task, a cancelled search (its results are set to null)
             // or an index past the end; a negative index is not checked here and reaches the list
             // indexer.
-            return (info == null || info.Results == null || info.Results.Count <= itemIndex) ? null : info.Results[itemIndex];
+            return (results == null || results.Count <= itemIndex) ? null : results[itemIndex];
         }
 
         public void Refresh()
@@ -121,11 +123,13 @@ namespace Search.Provider.Favorites
         [SuppressMessage("Microsoft.Globalization", "CA1305:SpecifyIFormatProvider", MessageId = "System.String.Format(System.String,System.Object,System.Object,System.Object)")]
         private void PerformSearch(object obj)
         {
+            ThreadPriority priority = Thread.CurrentThread.Priority;
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
             Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
 
             DateTime timeStart = System.DateTime.Now;
-            // Copies the provider's culture onto the pooled thread, which keeps whatever culture
-            // it is given after the work item ends.
+            // Copies the provider's culture onto the pooled thread; the thread's own priority and
+            // culture are given back when the search ends.
             Thread.CurrentThread.CurrentUICulture = _cultureInfo;
 
             FavoritesSearchInternalInfo searchInfo = obj as FavoritesSearchInternalInfo;
@@ -201,10 +205,10 @@ namespace Search.Provider.Favorites
                         }
                     }
                 }
-
-                // Search is completed
-                searchInfo.SearchRunning = false;
             }
+
+            // Search is completed, also when it was cancelled before it began
+            searchInfo.SearchRunning = false;
 
             if (searchInfo.CancelSearch)
             {
@@ -219,6 +223,8 @@ namespace Search.Provider.Favorites
             }
 
             LogHelper.Log(string.Format("Favorites search Task ID {0} {1}completed in {2}", searchInfo.TaskId, searchInfo.CancelSearch ? "Cancel " : "", System.DateTime.Now.Subtract(timeStart).TotalMilliseconds));
+            Thread.CurrentThread.Priority = priority;
+            Thread.CurrentThread.CurrentUICulture = culture;
         }
 
         /// <summary>

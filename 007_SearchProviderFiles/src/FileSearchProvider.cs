@@ -115,18 +115,20 @@ namespace Search.Provider.Files
         public int GetItemCount(object taskId)
         {
             FileSearchInternalInfo searchInfo = GetSearchInfoForTask(taskId);
+            List<SearchResult> results = searchInfo != null ? searchInfo.Results : null;
 
-            return searchInfo != null && searchInfo.Results != null ? searchInfo.Results.Count : 0;
+            return results != null ? results.Count : 0;
         }
 
         public SearchResult GetResult(object taskId, int itemIndex)
         {
             FileSearchInternalInfo searchInfo = GetSearchInfoForTask(taskId);
+            List<SearchResult> results = searchInfo != null ? searchInfo.Results : null;
 
             // Only the upper bound is checked, so itemIndex must not be negative.
-            return searchInfo == null || searchInfo.Results == null || searchInfo.Results.Count <= itemIndex
+            return results == null || results.Count <= itemIndex
                 ? null
-                : searchInfo.Results[itemIndex];
+                : results[itemIndex];
         }
 
         public void Refresh()
@@ -367,10 +369,13 @@ namespace Search.Provider.Files
         [SuppressMessage("Microsoft.Globalization", "CA1303:Do not pass literals as localized parameters", MessageId = "Search.Toolkit.LogHelper.Log(System.String)")]
         private void PerformSearch(object obj)
         {
+            ThreadPriority priority = Thread.CurrentThread.Priority;
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
             Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
 
             DateTime start = DateTime.Now;
             // Each thread needs to set the current culture info, because the thread priority is being set above.
+            // Both are given back to the pool thread when the search ends.
             Thread.CurrentThread.CurrentUICulture = _cultureInfo;
 
             FileSearchInternalInfo searchInfo = obj as FileSearchInternalInfo;
@@ -430,7 +435,7 @@ namespace Search.Provider.Files
                 LogHelper.Log("Number results for task ID " + searchInfo.TaskId + ": " + searchInfo.Results.Count);
                 OnSearchCompleted(new ProviderSearchEventArgs()
                 {
-                    ErrorStatus = SearchResultsErrorStatus.None,
+                    ErrorStatus = searchInfo.ErrorStatus,
                     TaskId = searchInfo.TaskId
                 }
                     );
@@ -438,6 +443,8 @@ namespace Search.Provider.Files
 
             LogHelper.Log(string.Format(CultureInfo.InvariantCulture, "File search Task ID {0} {1} for type {2} completed in {3}", 
                 searchInfo.TaskId, searchInfo.CancelSearch ? "Cancel " : "", searchInfo.SearchType, DateTime.Now.Subtract(start).TotalMilliseconds)); 
+            Thread.CurrentThread.Priority = priority;
+            Thread.CurrentThread.CurrentUICulture = culture;
         }
 
         private FileSearchInternalInfo GetSearchInfoForTask(object taskId)
@@ -520,25 +527,30 @@ namespace Search.Provider.Files
 
                     // Each category's listing is fetched once and cached. It is fetched again only
                     // after FileWatcherOnChanged empties the list, and it is never filled while it
-                    // still holds entries.
-                    if (fileList.Count == 0)
+                    // still holds entries; the list lock makes a second search wait for the first
+                    // one's listing instead of adding it again.
+                    lock (fileList)
                     {
-                        fileList.Clear();
-                        qHelper.QuerySelectColumns = selectColumns;
-                        qHelper.QueryWhereRestrictions = restrictions;
-                        qHelper.QuerySorting = "System.ItemNameDisplay ASC";
-                        // The keyword is not part of the SQL. The blank user query fetches the
-                        // whole category sorted by name, and keyword filtering happens in memory
-                        // in BuildResultsListFromInfoList.
-                        string sqlQuery = qHelper.GenerateSQLFromUserQuery(" ");
-                        
-                        GetFileListForQuery(sqlQuery, conn, searchInfo, searchType, fileList);
+                        if (fileList.Count == 0)
+                        {
+                            fileList.Clear();
+                            qHelper.QuerySelectColumns = selectColumns;
+                            qHelper.QueryWhereRestrictions = restrictions;
+                            qHelper.QuerySorting = "System.ItemNameDisplay ASC";
+                            // The keyword is not part of the SQL. The blank user query fetches the
+                            // whole category sorted by name, and keyword filtering happens in memory
+                            // in BuildResultsListFromInfoList.
+                            string sqlQuery = qHelper.GenerateSQLFromUserQuery(" ");
+
+                            GetFileListForQuery(sqlQuery, conn, searchInfo, searchType, fileList);
+                        }
                     }
                 }
             }
             catch (OleDbException e)
             {
                 LogHelper.LogException("Find files exception: ", e);
+                searchInfo.ErrorStatus = SearchResultsErrorStatus.ResultsUnavailable;
             }
             //On Win8, this tends to happen in the splashscreen and it messes with the splashscreen rendering. 
             //Just squelch it for now.
@@ -546,8 +558,9 @@ namespace Search.Provider.Files
             {
             }
 
-            // A cancel during the index query skips building results.
-            if (!searchInfo.CancelSearch)
+            // A cancel during the index query skips building results, and so does a list already
+            // full from an earlier category (a MaxResults of zero or less sets no limit).
+            if (!searchInfo.CancelSearch && (searchInfo.MaxResults <= 0 || searchInfo.Results.Count < searchInfo.MaxResults))
             {
                 BuildResultsListFromInfoList(searchInfo, searchType, fileList);
             }
@@ -765,10 +778,17 @@ namespace Search.Provider.Files
                             }
                         }
                     }
+
+                    // A listing cut short by a cancel is not kept, so the next search reads it again.
+                    if (searchInfo.CancelSearch)
+                    {
+                        fileList.Clear();
+                    }
                 }
                 catch (OleDbException e)
                 {
                     LogHelper.LogException("Find files exception: ", e);
+                    searchInfo.ErrorStatus = SearchResultsErrorStatus.ResultsUnavailable;
                 }
                 catch (IOException e)
                 {
@@ -850,6 +870,7 @@ namespace Search.Provider.Files
             public List<SearchResult> Results { get; set; }
             public bool SearchRunning { get; set; }
             public bool CancelSearch { get; set; }
+            public SearchResultsErrorStatus ErrorStatus { get; set; }
         }
     }
 }

@@ -15,6 +15,9 @@ namespace Search.Provider.History
         public const string HistoryProviderId = "Search.Provider.History";
 
         private const int MaxHistoryLength = 1000;
+        // Guards the history lists, which searches read on pool threads while the caller's thread
+        // updates or clears them.
+        private readonly object _historyLock = new object();
         private readonly Dictionary<object, HistorySearchInternalInfo> _currentSearches = new Dictionary<object, HistorySearchInternalInfo> ();
 
         private CultureInfo _cultureInfo = Thread.CurrentThread.CurrentUICulture;
@@ -65,16 +68,17 @@ namespace Search.Provider.History
         public int GetItemCount(object taskId)
         {
             HistorySearchInternalInfo info = GetSearchInfoForTask(taskId);
-            return info != null && info.Results != null ? info.Results.Count : 0;
+            List<SearchResult> results = info != null ? info.Results : null;
+            return results != null ? results.Count : 0;
         }
 
         public SearchResult GetResult(object taskId, int itemIndex)
         {
             HistorySearchInternalInfo info = GetSearchInfoForTask(taskId);
-            return info != null
-                && info.Results != null
-                && info.Results.Count > itemIndex 
-                ? info.Results[itemIndex] 
+            List<SearchResult> results = info != null ? info.Results : null;
+            return results != null
+                && results.Count > itemIndex 
+                ? results[itemIndex] 
                 : null;
         }
 
@@ -137,10 +141,13 @@ namespace Search.Provider.History
             MessageId = "System.String.Format(System.String,System.Object,System.Object,System.Object)")]
         private void PerformSearch(object obj)
         {
+            ThreadPriority priority = Thread.CurrentThread.Priority;
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
             Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
             DateTime searchStart = DateTime.Now;
             // Pool threads do not inherit the provider's culture, and the case-insensitive
-            // comparisons use the current culture, so it is set on each run.
+            // comparisons use the current culture, so it is set on each run and given back at
+            // the end, with the priority.
             Thread.CurrentThread.CurrentUICulture = _cultureInfo;
 
             var info = obj as HistorySearchInternalInfo;
@@ -149,25 +156,28 @@ namespace Search.Provider.History
                 throw new ArgumentException("Bad search parameters");
             }
 
-            LoadHistoryListIfNecessary();
-            info.Results = new List<SearchResult>();
-            var i = 0;
-            var keywordParts = SearchUtilities.DivideStringIntoEscapedWords(info.Keyword).ToList();
-            // Return results when they reach the maximum, or when the search is cancelled.
-            while (info.Results.Count < info.MaxResults
-                && i < _recentlySearchedList.Count
-                && !info.CancelSearch)
+            lock (_historyLock)
             {
-                string searchWord = _recentlySearchedList[i];
-                if (SearchUtilities.SearchKeywordMatchesEscapedWords(searchWord, keywordParts))
+                LoadHistoryListIfNecessary();
+                info.Results = new List<SearchResult>();
+                var i = 0;
+                var keywordParts = SearchUtilities.DivideStringIntoEscapedWords(info.Keyword).ToList();
+                // Return results when they reach the maximum, or when the search is cancelled.
+                while (info.Results.Count < info.MaxResults
+                    && i < _recentlySearchedList.Count
+                    && !info.CancelSearch)
                 {
-                    info.Results.Add(new SearchResult
-                                         {
-                                             Type = SearchTypes.History,
-                                             Title = searchWord
-                                         });
+                    string searchWord = _recentlySearchedList[i];
+                    if (SearchUtilities.SearchKeywordMatchesEscapedWords(searchWord, keywordParts))
+                    {
+                        info.Results.Add(new SearchResult
+                                             {
+                                                 Type = SearchTypes.History,
+                                                 Title = searchWord
+                                             });
+                    }
+                    i++;
                 }
-                i++;
             }
 
             // SearchRunning is cleared before the completion event is raised, so a handler calling
@@ -196,7 +206,8 @@ namespace Search.Provider.History
 
             LogHelper.Log(string.Format("History search Task ID {0} {1}completed in {2}", 
                 info.TaskId, info.CancelSearch ? "Cancel " : "", DateTime.Now.Subtract(searchStart).TotalMilliseconds));
-            
+            Thread.CurrentThread.Priority = priority;
+            Thread.CurrentThread.CurrentUICulture = culture;
         }
 
         private HistorySearchInternalInfo GetSearchInfoForTask(object taskId)
@@ -288,45 +299,51 @@ namespace Search.Provider.History
                 return;
             }
 
-            LoadHistoryListIfNecessary();
-            // Index 0 holds the newest query; the recent list keeps the first spelling of each
-            // term it meets, so this insert makes the new term lead the suggestions.
-            _fullHistoryList.Insert(0, LastSearchKeyword);
-            LastSearchKeyword = string.Empty;
-            // Only one entry is added per call, so dropping the single oldest entry keeps the
-            // history at MaxHistoryLength (1000) entries at most.
-            if (_fullHistoryList.Count > MaxHistoryLength)
+            lock (_historyLock)
             {
-                _fullHistoryList.RemoveAt(_fullHistoryList.Count - 1);
+                LoadHistoryListIfNecessary();
+                // Index 0 holds the newest query; the recent list keeps the first spelling of each
+                // term it meets, so this insert makes the new term lead the suggestions.
+                _fullHistoryList.Insert(0, LastSearchKeyword);
+                LastSearchKeyword = string.Empty;
+                // Only one entry is added per call, so dropping the single oldest entry keeps the
+                // history at MaxHistoryLength (1000) entries at most.
+                if (_fullHistoryList.Count > MaxHistoryLength)
+                {
+                    _fullHistoryList.RemoveAt(_fullHistoryList.Count - 1);
+                }
+                // Both derived lists are rebuilt from the full history after every change, so they
+                // never hold a term that has fallen out of it.
+                UpdateMostRecentlySearchedList();
+                UpdateMostFrequentlySearchedList();
+                // The whole list, including the trimmed tail, is written back to the settings.
+                SettingsHelper.SearchHistory = _fullHistoryList;
             }
-            // Both derived lists are rebuilt from the full history after every change, so they
-            // never hold a term that has fallen out of it.
-            UpdateMostRecentlySearchedList();
-            UpdateMostFrequentlySearchedList();
-            // The whole list, including the trimmed tail, is written back to the settings.
-            SettingsHelper.SearchHistory = _fullHistoryList;
         }
 
         public void Clear()
         {
-            if (_fullHistoryList != null)
+            lock (_historyLock)
             {
-                _fullHistoryList.Clear();
-            }
+                if (_fullHistoryList != null)
+                {
+                    _fullHistoryList.Clear();
+                }
 
-            if (_recentlySearchedList != null)
-            {
-                _recentlySearchedList.Clear();
-            }
+                if (_recentlySearchedList != null)
+                {
+                    _recentlySearchedList.Clear();
+                }
 
-            if (_frequentlySearchedList != null)
-            {
-                _frequentlySearchedList.Clear();
-            }
+                if (_frequentlySearchedList != null)
+                {
+                    _frequentlySearchedList.Clear();
+                }
 
-            LastSearchKeyword = string.Empty;
-            // The stored history is set to null rather than to an empty list.
-            SettingsHelper.SearchHistory = null;
+                LastSearchKeyword = string.Empty;
+                // The stored history is set to null rather than to an empty list.
+                SettingsHelper.SearchHistory = null;
+            }
         }
 
         private class HistorySearchInternalInfo

@@ -19,13 +19,16 @@ namespace Search.Toolkit
     private static ResourceSet _resourceSet;
 
     /// <summary>
-    /// Setting the same namespace again does not reload the resources.
+    /// Setting the same namespace again does not reload the resources; another namespace looks
+    /// for its assembly again.
     /// </summary>
     public static void SetNamespace(string mainNamespace)
     {
       if (_mainNamespace != mainNamespace)
       {
         _mainNamespace = mainNamespace;
+        _mainAssembly = null;
+        _resourceManager = null;
         Init();
       }
     }
@@ -47,9 +50,9 @@ namespace Search.Toolkit
     {
       try
       {
-        // Throws NullReferenceException when no namespace or culture has been set, because Init
-        // has not yet created _resourceManager.
-        return _resourceManager.GetString(resourceId, _cultureInfo);
+        // Without a resource manager (no namespace set, or no assembly of that name) or without
+        // the id in the resources, the id is returned in brackets.
+        return _resourceManager?.GetString(resourceId, _cultureInfo) ?? "[" + resourceId + "]";
       }
       catch (MissingManifestResourceException exception)
       {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Search.Provider.Model;
+using Search.Toolkit;
 using Search.Toolkit.Logger;
 using Xunit;
 
@@ -17,6 +18,7 @@ namespace Search.Tests
       Assert.True(SearchUtilities.SearchKeywordMatchesEscapedWords("Holiday-Photos 2012", keywords));
       Assert.False("Holiday".SearchKeywordMatchesEscapedWords(keywords));
       Assert.False("Ephotos Holiday".SearchKeywordMatchesEscapedWords(new[] { "photos" }));
+      Assert.True("f(x) notes".SearchKeywordMatchesEscapedWords(new[] { "f(x" }));
     }
 
     [Fact]
@@ -33,6 +35,25 @@ namespace Search.Tests
       Assert.True("anything".SearchKeywordMatchesEscapedWords(new string[0]));
       Assert.False("anything".SearchKeywordMatchesEscapedWords(null));
       Assert.Equal(new[] { string.Empty }, string.Empty.DivideStringIntoEscapedWords());
+    }
+
+    [Fact]
+    public void ClearingTheLinkOfAResultWithAThumbnailMakesItNotExecutable()
+    {
+      var result = new SearchResult { Link = "report.txt", Thumbnail = new Thumbnail() };
+
+      result.Link = null;
+
+      Assert.False(result.CanExecute);
+    }
+
+    [Fact]
+    public void ResourceStringsComeFromTheWindowsResourcesAndAMissingIdInBrackets()
+    {
+      ResourceHelper.SetNamespace("Search.Tests");
+
+      Assert.Equal("Close", ResourceHelper.GetString("Close"));
+      Assert.Equal("[NoSuchString]", ResourceHelper.GetString("NoSuchString"));
     }
 
     [Fact]

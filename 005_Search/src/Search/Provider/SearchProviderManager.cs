@@ -81,11 +81,11 @@ namespace Search.Provider
                             foreach (var t in types)
                             {
                                 var interfaces = new List<Type>(t.GetInterfaces());
-                                if (interfaces.Contains(typeof(ISearchProvider)))
+                                if (!t.IsAbstract && interfaces.Contains(typeof(ISearchProvider)))
                                 {
-                                    // Every type that implements ISearchProvider is instantiated,
-                                    // so each needs a public parameterless constructor; otherwise
-                                    // the exception is not caught here and escapes the loop.
+                                    // Every concrete type that implements ISearchProvider is
+                                    // instantiated, so each needs a public parameterless constructor;
+                                    // otherwise the exception is not caught here and escapes the loop.
                                     _searchProviders.Add(Activator.CreateInstance(t) as ISearchProvider);
                                 }
                             }

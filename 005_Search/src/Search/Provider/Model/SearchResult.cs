@@ -124,9 +124,9 @@ namespace Search.Provider.Model
 					this.OnPropertyChanged("Link");
 
 					// Keeps the thumbnail pointing at the same file as the link; the comparison
-					// ignores case, so "C:\A.txt" and "c:\a.txt" cause no update. If the new link
-					// is null, Equals here throws NullReferenceException.
-					if (this._thumbnail != null)
+					// ignores case, so "C:\A.txt" and "c:\a.txt" cause no update. An empty link
+					// leaves the thumbnail's file name unchanged, as the getter does.
+					if (this._thumbnail != null && !string.IsNullOrEmpty(this._link))
 					{
 						if (!this._link.Equals(this._thumbnail.FileName, StringComparison.OrdinalIgnoreCase))
 						{
@@ -346,8 +346,9 @@ namespace Search.Provider.Model
                         Thread.Sleep(500);
                         NativeMethods.BringWindowToFront(this._processLaunched.MainWindowHandle);
                     }
-                    // Cleared so a later call does not refocus the same process;
+                    // Released and cleared so a later call does not refocus the same process;
                     // _launchedAppUserModelId is left as it is on this path.
+                    this._processLaunched.Dispose();
                     this._processLaunched = null;
                 });
                 return;

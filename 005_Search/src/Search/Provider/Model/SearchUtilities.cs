@@ -25,9 +25,9 @@ namespace Search.Provider.Model
 
             foreach (string keyword in keywords)
             {
-                // The keyword is inserted raw into the pattern and only anchored at its start, so
+                // The keyword is escaped into the pattern and only anchored at its start, so
                 // "cat" also matches "catalog"; every keyword must match somewhere.
-                if (!Regex.IsMatch(delimitedWords, @"\b" + keyword, RegexOptions.IgnoreCase))
+                if (!Regex.IsMatch(delimitedWords, @"\b" + Regex.Escape(keyword), RegexOptions.IgnoreCase))
                 {
                     return false;
                 }
