@@ -42,6 +42,7 @@ namespace Search.Settings
                     if (searchRegistryKey != null)
                     {
                         object value = searchRegistryKey.GetValue(ScrollModeValueName);
+                        searchRegistryKey.Close();
                         if (value != null)
                         {
                             // A per-user value takes precedence over the machine-wide installed
@@ -91,6 +92,7 @@ namespace Search.Settings
                         // Defaults to 0 when the value is absent. ScrollMode treats 0 as "not
                         // set".
                         object value = searchRegistryKey.GetValue(ScrollModeValueName, 0);
+                        searchRegistryKey.Close();
 
                         return (int)value;
                     }
@@ -268,7 +270,7 @@ namespace Search.Settings
                 SettingsHelper.HandleCorruptSettings(configurationException);
 
                 // Defaults are not an option in this case.
-                switch (Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName.ToUpperInvariant())
+                switch ((CultureInfo ?? Thread.CurrentThread.CurrentUICulture).TwoLetterISOLanguageName.ToUpperInvariant())
                 {
                     case "JA":
                     case "ZH":

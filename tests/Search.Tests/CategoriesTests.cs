@@ -68,6 +68,16 @@ namespace Search.Tests
     }
 
     [Fact]
+    public void TheInvariantCultureLoadsATitleGivenByLanguageOnly()
+    {
+      File.WriteAllText(Path.Combine(_folder, "categoryinfo.xml"),
+        "<Categories><Category><Title><en>Music</en></Title><DisplayStyle>Music</DisplayStyle></Category></Categories>");
+      Environment.CurrentDirectory = _folder;
+
+      Assert.Equal("Music", Load("").CategoryDisplayInformation.Single().Title);
+    }
+
+    [Fact]
     public void MissingFileGivesTheFallbackCategory()
     {
       Environment.CurrentDirectory = _folder;

@@ -108,6 +108,16 @@ namespace Search.Tests
       Write(Ink.Batch(Ink.Ell));
 
       Assert.Equal(60 + 20, LastStroke().Left);
+
+      // The next batch takes up the pending space: a later AddSpace adds another, and RemoveSpace has none to take back.
+      _recognizer.AddSpace();
+      Write(Ink.Batch(Ink.Ell));
+      _recognizer.AddSpace();
+      Write(Ink.Batch(Ink.Ell));
+      _recognizer.RemoveSpace();
+      Write(Ink.Batch(Ink.Ell));
+
+      Assert.Equal(new double[] { 80, 560, 1040, 1120 }, _recognizer.GetInkManagerCache().GetStrokes().Skip(1).Select(s => s.BoundingRect.Left));
     }
   }
 }

@@ -185,7 +185,7 @@ namespace Search.Configuration.Model
             foreach (var culture in descendant.Descendants())
             {
                 // For languages with variants, ie "en", "en-US", "en-GB", etc, try for the first two letters.
-                if (culture.Name.ToString().Length == 2 && culture.Name.ToString().Substring(0, 2).ToUpperInvariant() == target.Substring(0, 2))
+                if (culture.Name.ToString().Length == 2 && target.StartsWith(culture.Name.ToString().ToUpperInvariant(), StringComparison.Ordinal))
                 {
                     localizedValue = culture.Value;
                 }

@@ -278,6 +278,7 @@ namespace Search.Input.Ink
             {
                 LogHelper.LogException("RecognizeAsync()", e);
                 recognizedResults = null;
+                _inkManagerUnlockedEvent.Set();
 
             }
 
@@ -304,7 +305,7 @@ namespace Search.Input.Ink
 
         /// <summary>
         /// Does nothing before any batch has been placed (X still 0), and does nothing while a
-        /// space is already pending, so at most one space is added until RemoveSpace.
+        /// space is already pending, so at most one space is added until RemoveSpace or the next batch.
         /// </summary>
         public void AddSpace()
         {
@@ -334,8 +335,8 @@ namespace Search.Input.Ink
 
         /// <summary>
         /// Applies the same recognizer to both managers so the current batch and the cache always
-        /// agree. The first map entry whose full culture name or two-letter language matches is
-        /// used.
+        /// agree. The first map entry whose full culture name matches is used, else the first whose
+        /// two-letter language matches.
         /// </summary>
         private void SetRecognizer(CultureInfo cultureInfo)
         {
@@ -362,14 +363,14 @@ namespace Search.Input.Ink
                 }
 
                 //request is for a less refined language tag look for the highest priority language with the request TwoLetterISOLanguageName
-                if (info.TwoLetterISOLanguageName == cultureInfo.TwoLetterISOLanguageName)
+                //an exact recognizer later in the map still replaces it
+                if (!isSet && info.TwoLetterISOLanguageName == cultureInfo.TwoLetterISOLanguageName)
                 {
                     _inkManager.SetDefaultRecognizer(kvp.Value);
                     _inkManagerCache.SetDefaultRecognizer(kvp.Value);
 
                     LogHelper.Log("SetDefaultRecognizer " + cultureInfo.TextInfo.CultureName);
                     isSet = true;
-                    break;
                 }
             }
 
@@ -467,7 +468,7 @@ namespace Search.Input.Ink
                 {"Microsoft система распознавания русского рукописного ввогда", "ru"},
 
                 {"Reconhecedor de Manuscrito da Microsoft para Português (Brasil)", "pt-BR"},
-                {"Reconhecedor de escrita manual da Microsoft para português", "pt-PT "},
+                {"Reconhecedor de escrita manual da Microsoft para português", "pt-PT"},
 
                 {"Microsoft 한글 필기 인식기", "ko"},
                 {"System rozpoznawania polskiego pisma odręcznego firmy Microsoft", "pl"},
@@ -577,8 +578,9 @@ namespace Search.Input.Ink
                         }
                         // The next batch starts one gap right of everything in the cache. Example:
                         // cache right edge 200 and gap 30 put the next X at 230; a pending
-                        // AddSpace is included because it shifted this batch.
+                        // AddSpace is included because it shifted this batch, which takes it up.
                         _startingPoint.X = boundingRect.Right + _spaceBetweenCharacters;
+                        _spacingAddedForSpaceCharacter = 0;
                         LogHelper.Log("new _startingPoint: " + _startingPoint);
                     }
                     _inkManagerUnlockedEvent.Set();
@@ -588,6 +590,7 @@ namespace Search.Input.Ink
             catch (ExternalException)
             {
                 //possible of internal errors caused by cloning an empty strike
+                _inkManagerUnlockedEvent.Set();
                 return false;
             }
         }

@@ -85,7 +85,7 @@ namespace Search.UI.Common
                 foreach (InkLine stroke in _inkStrokes)
                 {
                     // The wrapper element is written here because InkLine.WriteXml writes only
-                    // attributes into whatever element is open.
+                    // attributes and Line elements into whatever element is open.
                     writer.WriteStartElement("Stroke");
 
                     stroke.WriteXml(writer);

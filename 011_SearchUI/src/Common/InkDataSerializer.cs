@@ -223,7 +223,10 @@ namespace Search.UI.Common
 
                             // Loading starts from position 0 because the writes above left the
                             // stream position at its end.
-                            await cache1.LoadAsync(ras.GetInputStreamAt(0));
+                            using (IInputStream inputStream = ras.GetInputStreamAt(0))
+                            {
+                                await cache1.LoadAsync(inputStream);
+                            }
 
                             inkData.AddInkStrokes(cache1.GetStrokes());
                         }

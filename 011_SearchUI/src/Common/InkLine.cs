@@ -31,8 +31,8 @@ namespace Search.UI.Common
         /// <param name="reader">The xml reader for deserializing a stroke.</param>
         public InkLine(XmlReader reader)
         {
-            // The reader must sit on a Stroke element; ReadXml reads its attributes and then moves
-            // the reader past it.
+            // The reader must sit on a Stroke element; ReadXml reads its attributes and Line
+            // elements and then moves the reader past it.
             ReadXml(reader);
         }
 
@@ -172,24 +172,28 @@ namespace Search.UI.Common
 
                 try
                 {
-                    // Only one Line is read, since an element holds at most one set of X1..Y2
-                    // attributes; any missing coordinate defaults to 0.
-                    if (!string.IsNullOrEmpty(reader.GetAttribute("X1")))
+                    // Each Line child element holds one set of X1..Y2 attributes; any missing
+                    // coordinate defaults to 0.
+                    if (reader.ReadToDescendant("Line"))
                     {
                         List<Line> strokeLines = new List<Line>();
-                        Line stroke = new Line()
+                        do
                         {
-                            X1 = double.Parse(reader["X1"] ?? "0", CultureInfo.InvariantCulture),
-                            Y1 = double.Parse(reader["Y1"] ?? "0", CultureInfo.InvariantCulture),
-                            X2 = double.Parse(reader["X2"] ?? "0", CultureInfo.InvariantCulture),
-                            Y2 = double.Parse(reader["Y2"] ?? "0", CultureInfo.InvariantCulture)
-                        };
+                            Line stroke = new Line()
+                            {
+                                X1 = double.Parse(reader["X1"] ?? "0", CultureInfo.InvariantCulture),
+                                Y1 = double.Parse(reader["Y1"] ?? "0", CultureInfo.InvariantCulture),
+                                X2 = double.Parse(reader["X2"] ?? "0", CultureInfo.InvariantCulture),
+                                Y2 = double.Parse(reader["Y2"] ?? "0", CultureInfo.InvariantCulture)
+                            };
 
-                        strokeLines.Add(stroke);
+                            strokeLines.Add(stroke);
+                        }
+                        while (reader.ReadToNextSibling("Line"));
                         SetStrokeLines(strokeLines);
                     }
 
-                    // Moves past the element so InkData.ReadXml finds the next sibling.
+                    // Moves past the element's end so InkData.ReadXml finds the next sibling.
                     reader.Read();
                 }
                 catch (XmlException)
@@ -214,14 +218,15 @@ namespace Search.UI.Common
             // The round-trip "o" format with the invariant culture lets DateTime.Parse read the
             // value back exactly.
             writer.WriteAttributeString("Time", this.Timestamp.ToString("o", CultureInfo.InvariantCulture));
-            // Attribute names repeat for each line, so more than one line in an element makes the
-            // writer throw for duplicate attributes; only one line per stroke round-trips.
+            // Each line gets a Line element of its own, as the attribute names repeat for each line.
             foreach (Line item in this.SingleLine)
             {
+                writer.WriteStartElement("Line");
                 writer.WriteAttributeString("X1", item.X1.ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("X2", item.X2.ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("Y1", item.Y1.ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("Y2", item.Y2.ToString(CultureInfo.InvariantCulture));
+                writer.WriteEndElement();
             }
         }
         #endregion

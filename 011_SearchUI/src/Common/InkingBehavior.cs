@@ -276,7 +276,7 @@ namespace Search.UI.Common
             if (_mouseID == MouseDeviceID && _writingPad != null && _listenerWindow != null)
             {
                 // Any NullReferenceException from the pad while ending the stroke is swallowed. In
-                // that case _mouseID keeps the mouse id.
+                // that case the mouse still gives up the stroke.
                 try {
                     var pt = DpiTransform(e.GetPosition(_listenerWindow));
                     _writingPad.FillStroke(pt);
@@ -284,6 +284,7 @@ namespace Search.UI.Common
                     _mouseID = InvalidTouchDevice;
                 }
                 catch (NullReferenceException) {
+                    _mouseID = InvalidTouchDevice;
                 }
 
                 // Mouse use is recorded only for real mouse input, not for mouse events raised by
@@ -325,8 +326,9 @@ namespace Search.UI.Common
                 {
                     _writingPad.BeginStroke(DpiTransform(e.GetPosition(_listenerWindow)));
                     // The stylus id is kept so that only moves and lifts from this same device
-                    // extend or end the stroke.
+                    // extend or end the stroke. A second touch seen before this stroke is spent.
                     _penID = e.StylusDevice.Id;
+                    _gotValidSecondTouch = false;
                 }
                 else
                     WritingPadUserControl_StylusUp(sender, e);

@@ -45,6 +45,7 @@ namespace Search.UI.Common
                     if (key != null)
                     {
                         object o = key.GetValue("PhysicalWidth", -1);
+                        key.Close();
                         // A missing value yields the -1 default, so only a positive stored width
                         // replaces the measurement. It is read on every call and never cached.
                         if (o != null && (int)o > 0)
@@ -103,6 +104,7 @@ namespace Search.UI.Common
                         // A missing value yields -1, which falls through to the screen
                         // measurement.
                         object o = key.GetValue("ScreenSize", -1);
+                        key.Close();
                         if (o != null && (int)o > 0)
                         {
                             return (int)o;
@@ -202,11 +204,11 @@ namespace Search.UI.Common
             {
                 dictionaryUri = template + "120.xaml";
             }
-            else if (size <= 1296 && !large || size <= 900 && large)
+            else if (size <= 1296 && !large || size <= 1296 && large)
             {
                 dictionaryUri = template + "150.xaml";
             }
-            else if (size > 1296 && !large || size > 900 && large)
+            else if (size > 1296 && !large || size > 1296 && large)
             {
                 dictionaryUri = template + "200.xaml";
             }

@@ -831,6 +831,7 @@ namespace Search.UI.Controls
                 {
                     object minimizeOnLaunch = mainKey.GetValue("MinimizeOnLaunch", 0);
                     object minimizeOnlyDeskTop = mainKey.GetValue("MinimizeOnlyOnDesktop", 0);
+                    mainKey.Close();
                     if ((int)minimizeOnlyDeskTop == 1)
                     {
                         return searchResult != null && !(searchResult is IMetroAppSearchResult);

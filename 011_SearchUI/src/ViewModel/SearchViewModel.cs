@@ -122,6 +122,8 @@ namespace Search.UI.ViewModel
                 {
                     _pageView.Dispose();
                 }
+
+                NetworkChange.NetworkAvailabilityChanged -= NetworkChange_NetworkAvailabilityChanged;
             }
         }
 

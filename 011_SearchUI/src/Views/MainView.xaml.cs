@@ -21,10 +21,10 @@ namespace Search.UI.Views
         private const int WM_INPUTLANGCHANGE = 0x0051;
 
         /// <summary>
-        /// Static, so it is shared by all MainView windows. Both WndProc and CheckForLanguageChange
+        /// Each MainView window keeps its own. Both WndProc and CheckForLanguageChange
         /// compare against it and update it.
         /// </summary>
-        private static System.Globalization.CultureInfo _inputLanguage;
+        private System.Globalization.CultureInfo _inputLanguage;
 
         private InkingBehavior _inkingBehavior;
 
@@ -263,12 +263,13 @@ namespace Search.UI.Views
         private void MainView_Unloaded(object sender, RoutedEventArgs e)
         {
             DetachFromInkingBehavior();
-            // Unhooks its own handlers so a reload does not subscribe twice. The WndProc hook and
-            // the DisplaySettingsChanged handler are not removed here.
+            // Unhooks its own handlers so a reload does not subscribe twice, and lets go of the
+            // static DisplaySettingsChanged event. The WndProc hook is not removed here.
             Loaded -= MainView_Loaded;
             Unloaded -= MainView_Unloaded;
             IsVisibleChanged -= OnIsVisibleChanged;
             System.Windows.Input.InputLanguageManager.Current.InputLanguageChanged -= CurrentOnInputLanguageChanged;
+            SystemEvents.DisplaySettingsChanged -= SystemEventsOnDisplaySettingsChanged;
         }
 
         private void SystemEventsOnDisplaySettingsChanged(object sender, EventArgs eventArgs)
@@ -314,7 +315,7 @@ namespace Search.UI.Views
         /// <param name="lParam"> </param>
         /// <param name="handled"> </param>
         /// <returns> </returns>
-        private static IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             if (msg == WM_INPUTLANGCHANGE)
             {
@@ -322,7 +323,7 @@ namespace Search.UI.Views
                 // handling.
                 handled = true;
                 var newInputLanguage = System.Windows.Input.InputLanguageManager.Current.CurrentInputLanguage;
-                // The old language is reported from the shared static value before it is
+                // The old language is reported from this window's value before it is
                 // overwritten below.
                 System.Windows.Input.InputLanguageManager.Current.ReportInputLanguageChanged(newInputLanguage, _inputLanguage);
                 // re-post in all search windows
@@ -330,8 +331,7 @@ namespace Search.UI.Views
                 {
                     var view = window as MainView;
                     // Each window raises its own InputLanguageChanged only if it still sees a
-                    // difference. Because _inputLanguage is static, the first window to run
-                    // updates it, so later windows see no change.
+                    // difference against its own _inputLanguage.
                     if (view != null)
                         view.CheckForLanguageChange();
                 }
