@@ -204,11 +204,11 @@ namespace Search.UI.Common
             {
                 dictionaryUri = template + "120.xaml";
             }
-            else if (size <= 1296 && !large || size <= 1296 && large)
+            else if (size <= 1296)
             {
                 dictionaryUri = template + "150.xaml";
             }
-            else if (size > 1296 && !large || size > 1296 && large)
+            else if (size > 1296)
             {
                 dictionaryUri = template + "200.xaml";
             }
