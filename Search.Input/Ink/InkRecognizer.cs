@@ -165,8 +165,7 @@ namespace Search.Input.Ink
                     _inkManagerUnlockedEvent.Reset();
                     var inkManagerCache = _inkManagerCache;
                     // Each result is one segment, a word, with its own ranked text candidates.
-                    var recognitionResult = await inkManagerCache.RecognizeAsync(InkRecognitionTarget.All);
-                    var recognitionResults = recognitionResult;
+                    var recognitionResults = await inkManagerCache.RecognizeAsync(InkRecognitionTarget.All);
 
                     var results = new InkInputRecognition();
                     IList<string> phraseCandidates = new List<string>();
