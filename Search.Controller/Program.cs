@@ -20,10 +20,10 @@ namespace Search.Controller
             application.Startup += (sender, e) =>
             {
                 var controller = new ListenerUIController();
-                int input = Array.IndexOf(args, "--input");
-                if (input >= 0 && input + 1 < args.Length)
+                int inputIndex = Array.IndexOf(args, "--input");
+                if (inputIndex >= 0 && inputIndex + 1 < args.Length)
                 {
-                    controller.InputFileName = args[input + 1];
+                    controller.InputFileName = args[inputIndex + 1];
                 }
                 controller.CaptureInputToFile = Array.IndexOf(args, "--capture") >= 0;
                 controller.BringUIForward();
