@@ -93,15 +93,15 @@ namespace Search.Toolkit
       // Initialize assembly
       if (_mainAssembly == null)
       {
-        foreach (var item in AppDomain.CurrentDomain.GetAssemblies())
+        foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
         {
-          var mainAssemblyName = item.FullName.Split(',')[0];
+          var assemblyName = assembly.FullName.Split(',')[0];
           // Compared without case; the real casing of the assembly name is then used in the
           // resource names.
-          if (mainAssemblyName.ToUpperInvariant().Equals(mainNamespace.ToUpperInvariant()))
+          if (assemblyName.ToUpperInvariant().Equals(mainNamespace.ToUpperInvariant()))
           {
-            mainNamespace = mainAssemblyName;
-            _mainAssembly = item;
+            mainNamespace = assemblyName;
+            _mainAssembly = assembly;
 
             // If the resources are not found, the loop keeps looking, and _mainAssembly ends up as
             // the last assembly that matched.
