@@ -232,20 +232,20 @@ namespace Search.Provider.Model
                             string ext = Path.GetExtension(this.Link);
                             if (ext != null)
                             {
-                                RegistryKey userChoiceKey =
+                                RegistryKey fileExtsKey =
                                     Registry.CurrentUser.OpenSubKey(
                                     @"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts\");
-                                if (userChoiceKey != null)
+                                if (fileExtsKey != null)
                                 {
                                     // The per-user UserChoice key under FileExts holds the ProgId
                                     // the user chose for this extension; ext includes the leading
                                     // dot, as in ".pdf".
-                                    RegistryKey openedKey = userChoiceKey.OpenSubKey(ext + "\\UserChoice");
-                                    userChoiceKey.Close();
-                                    if (openedKey != null)
+                                    RegistryKey userChoiceKey = fileExtsKey.OpenSubKey(ext + "\\UserChoice");
+                                    fileExtsKey.Close();
+                                    if (userChoiceKey != null)
                                     {
-                                        string progId = (string)(openedKey.GetValue("ProgId") ?? string.Empty);
-                                        openedKey.Close();
+                                        string progId = (string)(userChoiceKey.GetValue("ProgId") ?? string.Empty);
+                                        userChoiceKey.Close();
                                         if (!string.IsNullOrEmpty(progId))
                                         {
                                             // Only the ProgId of a packaged app has an Application
