@@ -118,8 +118,8 @@ namespace Search.Configuration.Model
                 }
                 else if (descendant.Name == "DisplayAttributes")
                 {
-                    var displayAttributes = from searchType in descendant.Elements("DisplayAttribute")
-                                            select searchType;
+                    var displayAttributes = from displayAttribute in descendant.Elements("DisplayAttribute")
+                                            select displayAttribute;
                     var displayAttributesList = displayAttributes.ToList();
 
                     foreach (var flag in displayAttributesList)
