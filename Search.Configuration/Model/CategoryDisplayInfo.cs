@@ -42,9 +42,7 @@ namespace Search.Configuration.Model
         {
             get
             {
-                var valid = !String.IsNullOrEmpty(Title) && DisplayStyle != DisplayStyle.Unknown;
-
-                return valid;
+                return !String.IsNullOrEmpty(Title) && DisplayStyle != DisplayStyle.Unknown;
             }
         }
 
