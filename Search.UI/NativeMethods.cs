@@ -107,10 +107,10 @@ namespace Search.UI
         /// <summary>
         /// Watches the foreground window on the calling thread until
         /// StopMonitoringStartScreenVisibility is given this thread's id, which is first passed to
-        /// message (a delegate taking a uint). visibility (a delegate taking a bool) gets true each
-        /// time the Start screen comes to the foreground.
+        /// threadIdCallback (a delegate taking a uint). visibility (a delegate taking a bool) gets
+        /// true each time the Start screen comes to the foreground.
         /// </summary>
-        public static void StartMonitoringStartScreenVisibility(Delegate visibility, Delegate message)
+        public static void StartMonitoringStartScreenVisibility(Delegate visibility, Delegate threadIdCallback)
         {
             WinEventDelegate onForegroundChanged = (hook, eventType, hwnd, idObject, idChild, thread, time) =>
             {
@@ -123,7 +123,7 @@ namespace Search.UI
 
             // An out-of-context hook is called through this thread's message loop.
             IntPtr eventHook = SetWinEventHook(EventSystemForeground, EventSystemForeground, IntPtr.Zero, onForegroundChanged, 0, 0, WinEventOutOfContext);
-            message.DynamicInvoke(GetCurrentThreadId());
+            threadIdCallback.DynamicInvoke(GetCurrentThreadId());
 
             Msg msg;
             // GetMessage returns 0 for WM_QUIT and -1 on error; both end the loop.

@@ -40,9 +40,9 @@ namespace Search.UI.Views
         /// </summary>
         VisibilityDelegate _visibilityDelegate;
 
-        private delegate void MessageDelegate(uint msg);
+        private delegate void ThreadIdDelegate(uint threadId);
 
-        MessageDelegate _messageDelegate;
+        ThreadIdDelegate _threadIdDelegate;
 
         private delegate void VisibilityDelegate(bool bVisible);
 
@@ -81,7 +81,7 @@ namespace Search.UI.Views
         void MainView_Closing(object sender, CancelEventArgs e)
         {
 
-            // threadId is the value reported through OnMessage by the monitoring code.
+            // threadId is the value reported through OnMonitoringThreadId by the monitoring code.
             NativeMethods.StopMonitoringStartScreenVisibility(threadId);
             
         }
@@ -89,14 +89,14 @@ namespace Search.UI.Views
         private void Update()
         {
             _visibilityDelegate = new VisibilityDelegate(OnStartScreenVisibilityChange);
-            _messageDelegate = new MessageDelegate(OnMessage);
-            NativeMethods.StartMonitoringStartScreenVisibility(_visibilityDelegate, _messageDelegate);
+            _threadIdDelegate = new ThreadIdDelegate(OnMonitoringThreadId);
+            NativeMethods.StartMonitoringStartScreenVisibility(_visibilityDelegate, _threadIdDelegate);
  
         }
 
-        private void OnMessage(uint msg)
+        private void OnMonitoringThreadId(uint threadId)
         {
-            this.threadId = msg;
+            this.threadId = threadId;
         }
 
         /// <summary>
