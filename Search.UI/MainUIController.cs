@@ -1195,7 +1195,7 @@ namespace Search.UI
                 this._mainViewModel.CurrentView = new SearchView();
 
                 ((SearchView)this._mainViewModel.CurrentView).SearchResultsPanel.MouseDown += this.SearchResultsPanel_MouseDown;
-                ((SearchView)this._mainViewModel.CurrentView).PreviewMouseDown += this.MainScrollViewOnPreviewMouseDown;
+                ((SearchView)this._mainViewModel.CurrentView).PreviewMouseDown += this.SearchViewOnPreviewMouseDown;
 
                 // OnLoaded will be called after the Visual Tree is constructed
                 // So binding OnLoaded event is the only way to interact with the View.
@@ -1205,9 +1205,9 @@ namespace Search.UI
         }
 
         /// <summary>
-        /// Handle preview clicking on the main scrollview
+        /// Handle preview clicking on the search view
         /// </summary>
-        private void MainScrollViewOnPreviewMouseDown(object sender, MouseButtonEventArgs mouseButtonEventArgs)
+        private void SearchViewOnPreviewMouseDown(object sender, MouseButtonEventArgs mouseButtonEventArgs)
         {
             this.HideSettingsPage();
         }
