@@ -218,11 +218,11 @@ namespace Search.UI.ViewModel
             // Shutdown does not end this method, so the dismissal report below still commits.
             Application.Current.Shutdown();
 
-            var d = new ApplicationDismissalReport()
+            var report = new ApplicationDismissalReport()
             {
                 DismissalCause = DismissalCause.ExitButton
             };
-            d.Commit();
+            report.Commit();
         }
 
         private void OnClickSettings()
@@ -235,11 +235,11 @@ namespace Search.UI.ViewModel
 
         private static void LogButtonMetric(ApplicationButtonType button)
         {
-            var d = new ButtonPressedReport()
+            var report = new ButtonPressedReport()
             {
                 ButtonType = button
             };
-            d.Commit();
+            report.Commit();
         }
     }
 }
