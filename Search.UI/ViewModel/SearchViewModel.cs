@@ -92,7 +92,7 @@ namespace Search.UI.ViewModel
             }
             // The timer is created disarmed (-1, -1). Its callback runs on a thread pool thread,
             // with this instance as its state.
-            _delayedSearchTimer                = new Timer(DelayedSearchUpdateHandler, this, -1, -1);
+            _delayedSearchTimer                = new Timer(DelayedSearchUpdateHandler, this, Timeout.Infinite, Timeout.Infinite);
         }
 
         public void Dispose()
@@ -602,12 +602,12 @@ namespace Search.UI.ViewModel
             var timeoutInMs = SettingsHelper.WatermarkTimeout();
             // One-shot (period -1). Each call restarts the countdown, so steady typing postpones
             // the search until a pause of WatermarkTimeout ms.
-            _delayedSearchTimer.Change(timeoutInMs, -1);
+            _delayedSearchTimer.Change(timeoutInMs, Timeout.Infinite);
         }
 
         private void KillDelayedSearchTimer()
         {
-            _delayedSearchTimer.Change(-1, -1);
+            _delayedSearchTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         private void StartSearch()
