@@ -1084,7 +1084,7 @@ namespace Search.UI
             // If the flag already matches, nothing is logged or changed.
             if (this._attachedToDeactivatedEvent == attach)
             {
-                LogHelper.Log("   No changes to _bAttachedToDeactivatedEvent");
+                LogHelper.Log("   No changes to _attachedToDeactivatedEvent");
                 return;
             }
 

@@ -357,7 +357,7 @@ namespace Search.UI.ViewModel
         {
             LogHelper.Log(">> IsInking()");
             LogHelper.Log("_controller.IsWriting: " + _controller.IsWriting);
-            LogHelper.Log("_controller.IsInkWaiting(): " + _controller.IsWaitingForInkResults());
+            LogHelper.Log("_controller.IsWaitingForInkResults(): " + _controller.IsWaitingForInkResults());
             LogHelper.Log("<< IsInking()");
             return _controller.IsWriting || _controller.IsWaitingForInkResults();
         }
