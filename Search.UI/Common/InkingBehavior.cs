@@ -46,7 +46,7 @@ namespace Search.UI.Common
         private bool _gotValidSecondTouch;
         /// <summary>
         /// Written by ControlHitTestResult during a hit test and read back by
-        /// IsPointOnInkingSurface.
+        /// IsPointOnButton.
         /// </summary>
         private bool _isControlFound;
         private FrameworkElement _listenerWindow;
@@ -237,7 +237,7 @@ namespace Search.UI.Common
                 // A stroke starts only when no enabled, visible MetroButton or MetroToggleButton
                 // lies under the point. Over a button, any running mouse stroke is ended instead
                 // so the button gets the input.
-                if (!IsPointOnInkingSurface(e.GetPosition(_listenerWindow)))
+                if (!IsPointOnButton(e.GetPosition(_listenerWindow)))
                 {
                     _writingPad.BeginStroke(DpiTransform(e.GetPosition(_listenerWindow)));
                     _mouseID = MouseDeviceID;
@@ -322,7 +322,7 @@ namespace Search.UI.Common
             // stylus owns a stroke.
             if (_touchID.Count <= 0 && _mouseID < 0 && _penID < 0)
             {
-                if (!IsPointOnInkingSurface(e.GetPosition(_listenerWindow)))
+                if (!IsPointOnButton(e.GetPosition(_listenerWindow)))
                 {
                     _writingPad.BeginStroke(DpiTransform(e.GetPosition(_listenerWindow)));
                     // The stylus id is kept so that only moves and lifts from this same device
@@ -482,7 +482,7 @@ namespace Search.UI.Common
         /// </summary>
         /// <param name="pt"> </param>
         /// <returns> </returns>
-        private bool IsPointOnInkingSurface(Point pt)
+        private bool IsPointOnButton(Point pt)
         {
             // Returns true when a button is under the point. Pointer-down handlers use this to
             // avoid starting a stroke there.
