@@ -219,16 +219,16 @@ namespace Search.UI.Common
                                 await ras.WriteAsync(inkBytes.AsBuffer(0, bytesCount));
                             }
 
-                            InkManager cache1 = new InkManager();
+                            InkManager inkManager = new InkManager();
 
                             // Loading starts from position 0 because the writes above left the
                             // stream position at its end.
                             using (IInputStream inputStream = ras.GetInputStreamAt(0))
                             {
-                                await cache1.LoadAsync(inputStream);
+                                await inkManager.LoadAsync(inputStream);
                             }
 
-                            inkData.AddInkStrokes(cache1.GetStrokes());
+                            inkData.AddInkStrokes(inkManager.GetStrokes());
                         }
                     }
                 }
