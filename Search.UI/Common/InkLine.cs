@@ -179,7 +179,7 @@ namespace Search.UI.Common
                         List<Line> strokeLines = new List<Line>();
                         do
                         {
-                            Line stroke = new Line()
+                            Line line = new Line()
                             {
                                 X1 = double.Parse(reader["X1"] ?? "0", CultureInfo.InvariantCulture),
                                 Y1 = double.Parse(reader["Y1"] ?? "0", CultureInfo.InvariantCulture),
@@ -187,7 +187,7 @@ namespace Search.UI.Common
                                 Y2 = double.Parse(reader["Y2"] ?? "0", CultureInfo.InvariantCulture)
                             };
 
-                            strokeLines.Add(stroke);
+                            strokeLines.Add(line);
                         }
                         while (reader.ReadToNextSibling("Line"));
                         SetStrokeLines(strokeLines);
