@@ -366,8 +366,8 @@ namespace Search.UI.Controls
                 return 1;
             }
 
-            var hheight = Math.Max(TitlePanel.DesiredSize.Height, TitlePanel.ActualHeight) + TitlePanel.Margin.Top + TitlePanel.Margin.Bottom + SearchResultsListBox.Margin.Top;
-            var height = size.Height - hheight - SearchResultsListBox.Margin.Bottom;
+            var headerHeight = Math.Max(TitlePanel.DesiredSize.Height, TitlePanel.ActualHeight) + TitlePanel.Margin.Top + TitlePanel.Margin.Bottom + SearchResultsListBox.Margin.Top;
+            var height = size.Height - headerHeight - SearchResultsListBox.Margin.Bottom;
             var numItemsPerColumn = (int) Math.Floor(height/_itemSize.Height);
             // A wrap panel also lays items side by side. For example, a width of 400 with 20 of
             // list margins leaves 380; at an item width of 120 that is 3 per row, so 8 rows give
