@@ -815,7 +815,7 @@ namespace Search.UI.Controls
                     ClickMethod = e.Value, 
                     Category = this.Title, 
                     IndexInCategory = this.Results != null ? (listBox.SelectedIndex + this.Results.StartIndex) : -1,
-                    AppType = (ApplicationType)( (listBox.SelectedItem as SearchResult) is IMetroAppSearchResult ? 1 : 0)
+                    AppType = (listBox.SelectedItem as SearchResult) is IMetroAppSearchResult ? ApplicationType.Metro : ApplicationType.Desktop
                 }.Commit();
                 LogHelper.Log("<< SearchResultsListBox_OnItemSelected()");
             }
