@@ -821,7 +821,7 @@ namespace Search.UI.Controls
             }
         }
 
-        private static bool GetMinimizeOnLanuch(object item)
+        private static bool GetMinimizeOnLaunch(object item)
         {
             var searchResult = item as SearchResult;
             try
