@@ -99,11 +99,10 @@ namespace Search.UI.Controls
                 // stored as 4.
                 SettingsHelper.WatermarkTimeout((int)slider.Value);
 
-                var d = new SettingChangeWritingSpeedReport()
+                new SettingChangeWritingSpeedReport()
                 {
                     NewWritingSpeed = (int)slider.Value
-                };
-                d.Commit();
+                }.Commit();
             }
 
             LogHelper.Log("<< Slider_ValueChanged()");
