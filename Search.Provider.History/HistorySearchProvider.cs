@@ -139,7 +139,7 @@ namespace Search.Provider.History
 
         [SuppressMessage("Microsoft.Globalization", "CA1305:SpecifyIFormatProvider", 
             MessageId = "System.String.Format(System.String,System.Object,System.Object,System.Object)")]
-        private void PerformSearch(object obj)
+        private void PerformSearch(object state)
         {
             ThreadPriority priority = Thread.CurrentThread.Priority;
             CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
@@ -150,7 +150,7 @@ namespace Search.Provider.History
             // the end, with the priority.
             Thread.CurrentThread.CurrentUICulture = _cultureInfo;
 
-            var info = obj as HistorySearchInternalInfo;
+            var info = state as HistorySearchInternalInfo;
             if (info == null)
             {
                 throw new ArgumentException("Bad search parameters");
