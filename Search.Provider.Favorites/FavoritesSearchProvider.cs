@@ -78,7 +78,7 @@ namespace Search.Provider.Favorites
         public void StartSearchAsync(SearchTypes searchType, string keyword, int maxResults, object taskId)
         {
             // This provider does not support the given SearchTypes we fail
-            if ((SupportedSearchTypes & (SearchTypes)0x7fffff00 & searchType) == 0 || (SupportedSearchTypes & CommonSearchTypes.SearchLocationMask & searchType) == 0)
+            if ((SupportedSearchTypes & CommonSearchTypes.SearchInformationMask & searchType) == 0 || (SupportedSearchTypes & CommonSearchTypes.SearchLocationMask & searchType) == 0)
             {
                 this.OnSearchCompleted(new ProviderSearchEventArgs { ErrorStatus = SearchResultsErrorStatus.BadSearchTypes, TaskId = taskId });
                 return;
