@@ -121,7 +121,7 @@ namespace Search.Provider.Favorites
         }
 
         [SuppressMessage("Microsoft.Globalization", "CA1305:SpecifyIFormatProvider", MessageId = "System.String.Format(System.String,System.Object,System.Object,System.Object)")]
-        private void PerformSearch(object obj)
+        private void PerformSearch(object state)
         {
             ThreadPriority priority = Thread.CurrentThread.Priority;
             CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
@@ -132,7 +132,7 @@ namespace Search.Provider.Favorites
             // culture are given back when the search ends.
             Thread.CurrentThread.CurrentUICulture = _cultureInfo;
 
-            FavoritesSearchInternalInfo searchInfo = obj as FavoritesSearchInternalInfo;
+            FavoritesSearchInternalInfo searchInfo = state as FavoritesSearchInternalInfo;
             if (searchInfo == null)
                 throw new ArgumentException("Bad search parameters");
 
