@@ -249,17 +249,17 @@ namespace Search.Provider.Favorites
                 {
                     using (StreamReader sr = file.OpenText())
                     {
-                        string s = sr.ReadToEnd();
-                        string[] stringArray = s.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                        string content = sr.ReadToEnd();
+                        string[] lines = content.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
-                        foreach (string stringValue in stringArray)
+                        foreach (string line in lines)
                         {
-                            string trimmedString = stringValue.TrimStart();
-                            if (trimmedString.StartsWith("URL=", StringComparison.OrdinalIgnoreCase))
+                            string trimmedLine = line.TrimStart();
+                            if (trimmedLine.StartsWith("URL=", StringComparison.OrdinalIgnoreCase))
                             {
                                 // Substring(4) drops the four characters of the "URL=" prefix;
                                 // case is ignored, so "url=" matches too.
-                                bookmarks.Add(new Bookmark { Title = Path.GetFileNameWithoutExtension(file.Name), Url = trimmedString.Substring(4) });
+                                bookmarks.Add(new Bookmark { Title = Path.GetFileNameWithoutExtension(file.Name), Url = trimmedLine.Substring(4) });
                             }
                         }
                     }
