@@ -358,9 +358,9 @@ namespace Search.Provider.Favorites
             if (children == null)
                 return;
 
-            foreach (var index in children)
+            foreach (var entry in children)
             {
-                var child = index as Dictionary<string, object>;
+                var child = entry as Dictionary<string, object>;
                 if (child != null)
                 {
                     // An entry with both a name and a url is a bookmark; any other entry is
