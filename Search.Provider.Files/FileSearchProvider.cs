@@ -140,8 +140,8 @@ namespace Search.Provider.Files
             // The request must share both a provider bit and an object-type bit with what this
             // provider supports. Otherwise BadSearchTypes is raised at once on the caller's thread,
             // and no entry is stored.
-            if (((int) SupportedSearchTypes & (int) CommonSearchTypes.SearchLocationMask & (int) searchType) == 0
-                || ((int)SupportedSearchTypes & (int)CommonSearchTypes.SearchInformationMask & (int)searchType) == 0)
+            if ((SupportedSearchTypes & CommonSearchTypes.SearchLocationMask & searchType) == 0
+                || (SupportedSearchTypes & CommonSearchTypes.SearchInformationMask & searchType) == 0)
             {
                 OnSearchCompleted(new ProviderSearchEventArgs
                 {
