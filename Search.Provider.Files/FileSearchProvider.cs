@@ -207,15 +207,15 @@ namespace Search.Provider.Files
             }
 
             // Dispose close any open file handles that NetSearch has open to the file system in that folder.
-            foreach (FileSystemWatcher _fileWatcher in _fileWatchers)
+            foreach (FileSystemWatcher watcher in _fileWatchers)
             {
                 // Handlers are detached before disposal so no event clears caches after disposal
                 // begins.
-                _fileWatcher.Changed -= FileWatcherOnChanged;
-                _fileWatcher.Created -= FileWatcherOnChanged;
-                _fileWatcher.Deleted -= FileWatcherOnChanged;
-                _fileWatcher.Renamed -= FileWatcherOnChanged;
-                _fileWatcher.Dispose();
+                watcher.Changed -= FileWatcherOnChanged;
+                watcher.Created -= FileWatcherOnChanged;
+                watcher.Deleted -= FileWatcherOnChanged;
+                watcher.Renamed -= FileWatcherOnChanged;
+                watcher.Dispose();
             }
             
             _fileWatchers.Clear();
