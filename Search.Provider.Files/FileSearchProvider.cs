@@ -367,7 +367,7 @@ namespace Search.Provider.Files
         }
 
         [SuppressMessage("Microsoft.Globalization", "CA1303:Do not pass literals as localized parameters", MessageId = "Search.Toolkit.LogHelper.Log(System.String)")]
-        private void PerformSearch(object obj)
+        private void PerformSearch(object state)
         {
             ThreadPriority priority = Thread.CurrentThread.Priority;
             CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
@@ -378,7 +378,7 @@ namespace Search.Provider.Files
             // Both are given back to the pool thread when the search ends.
             Thread.CurrentThread.CurrentUICulture = _cultureInfo;
 
-            FileSearchInternalInfo searchInfo = obj as FileSearchInternalInfo;
+            FileSearchInternalInfo searchInfo = state as FileSearchInternalInfo;
             if (searchInfo == null)
             {
                 throw new ArgumentException("Bad search parameters");
