@@ -221,7 +221,7 @@ namespace Search.UI.Common
                 _writingPad.InputTypes = InputTypes;
         }
 
-        #region Pen/Mouse/Touch event handlers and utility methods for WritingPadUserControl2
+        #region Pen/Mouse/Touch event handlers and utility methods for WritingPadUserControl
 
         /// <summary>
         ///   Handles the MouseDown event of the WritingPadUserControl control.
